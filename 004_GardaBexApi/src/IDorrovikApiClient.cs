@@ -1,0 +1,29 @@
+using GardaBex.Api.Models;
+
+namespace GardaBex.Api;
+
+/// <summary>
+/// Client du backend PHP existant (submit lap, race positions).
+/// </summary>
+public interface IDorrovikApiClient
+{
+    Task<SubmitLapResult> SubmitLapAsync(SubmitLapRequest request, CancellationToken cancellationToken);
+
+    /// <summary>
+    /// False covers skipped ticks and refused or failed uploads alike; callers cannot tell these
+    /// apart.
+    /// </summary>
+    Task<bool> SubmitRacePositionsAsync(RacePositionsRequest request, CancellationToken cancellationToken);
+
+    /// <summary>
+    /// Marqueur posé côté client quand le serveur a refusé la requête en 403
+    /// connector_outdated. Faux par défaut.
+    /// </summary>
+    bool ConnectorOutdated => false;
+
+    /// <summary>
+    /// Default null, matching ConnectorOutdated being false; implementations set it only alongside
+    /// the flag.
+    /// </summary>
+    string? ConnectorOutdatedMessage => null;
+}
