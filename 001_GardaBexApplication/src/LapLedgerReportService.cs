@@ -170,13 +170,13 @@ public sealed class LapLedgerReportService : BackgroundService
 
                 var result = await _apiClient.SubmitLapLedgerAsync(report, cancellationToken).ConfigureAwait(false);
                 // The rows stay unreported, and all sends pause for 6 hours.
-                if (result == LedgerSendResult.NotImplemented)
+                if (result == LedgerSendResult.EndpointMissing)
                 {
                     _silentUntil = _clock.GetUtcNow() + EndpointMissingBackoff;
                     _logger.LogDebug("Registre des tours : point d'entrée absent côté serveur, nouvel essai plus tard.");
                     return;
                 }
-                if (result == LedgerSendResult.BadRequest)
+                if (result == LedgerSendResult.PacketRefused)
                 {
                     // The server refused this batch for its shape. Resending the same
                     // rows can never succeed, so count them as reported and move on
@@ -193,7 +193,7 @@ public sealed class LapLedgerReportService : BackgroundService
                 }
                 // Any other result leaves the rows unreported, so the same rows are fetched again
                 // next cycle.
-                if (result != LedgerSendResult.Accepted)
+                if (result != LedgerSendResult.Sent)
                     return;
 
                 await _ledger

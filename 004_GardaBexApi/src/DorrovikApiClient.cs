@@ -409,7 +409,7 @@ public sealed class DorrovikApiClient : IDorrovikApiClient
     /// </summary>
     private static bool IsTransientStatusCode(System.Net.HttpStatusCode status) =>
         status is System.Net.HttpStatusCode.RequestTimeout
-            or System.Net.HttpStatusCode.TooManyRequests
+            or (System.Net.HttpStatusCode)429
             or >= System.Net.HttpStatusCode.InternalServerError;
 
     private static bool IsPermanentRejection(string error)

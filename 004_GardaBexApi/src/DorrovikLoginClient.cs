@@ -70,7 +70,7 @@ public sealed class DorrovikLoginClient : IDorrovikLoginClient
             // This is the same transient set as in DorrovikApiClient: 408, 429 and 5xx.
             if (response.StatusCode >= System.Net.HttpStatusCode.InternalServerError ||
                 response.StatusCode == System.Net.HttpStatusCode.RequestTimeout ||
-                response.StatusCode == System.Net.HttpStatusCode.TooManyRequests)
+                response.StatusCode == (System.Net.HttpStatusCode)429)
             {
                 var reason = $"HTTP {(int)response.StatusCode} {response.ReasonPhrase}";
                 _logger.LogWarning("Login transient failure: {Reason}", reason);

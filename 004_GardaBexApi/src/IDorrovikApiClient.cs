@@ -19,11 +19,16 @@ public interface IDorrovikApiClient
     /// Marqueur posé côté client quand le serveur a refusé la requête en 403
     /// connector_outdated. Faux par défaut.
     /// </summary>
-    bool ConnectorOutdated => false;
+    bool ConnectorOutdated { get; }
 
     /// <summary>
     /// Default null, matching ConnectorOutdated being false; implementations set it only alongside
     /// the flag.
     /// </summary>
-    string? ConnectorOutdatedMessage => null;
+    string? ConnectorOutdatedMessage { get; }
+
+    /// <summary>
+    /// Posts the local lap-ledger report (v3/lap_ledger.php).
+    /// </summary>
+    Task<LedgerSendResult> SubmitLapLedgerAsync(LapLedgerReport report, CancellationToken cancellationToken);
 }

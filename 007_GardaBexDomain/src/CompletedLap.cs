@@ -21,11 +21,16 @@ public sealed record CompletedLap
     public required int Sector1Ms { get; init; }
     public required int Sector2Ms { get; init; }
     public required int Sector3Ms { get; init; }
+    /// <summary>
+    /// The game's own last sector values, unrounded, kept for the ledger; null when not read.
+    /// </summary>
+    public double? RawLastSector1 { get; init; }
+    public double? RawLastSector2 { get; init; }
     public required bool IsOnline { get; init; }
     public required SessionType SessionType { get; init; }
     public string ServerName { get; init; } = string.Empty;
     public int RacePosition { get; init; }
-    public bool InPit { get; init; }
+    public bool? InPit { get; init; }
     public double FuelLiters { get; init; }
     public double FuelCapacity { get; init; }
     public string TireCompound { get; init; } = string.Empty;

@@ -56,8 +56,12 @@ public sealed record SubmitLapRequest
     [JsonPropertyName("sector3_ms")]
     public int Sector3Ms { get; init; }
 
+    /// <summary>
+    /// Null (left out of the JSON) when the tank capacity is unknown.
+    /// </summary>
     [JsonPropertyName("fuel_percent")]
-    public double FuelPercent { get; init; }
+    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    public double? FuelPercent { get; init; }
 
     [JsonPropertyName("fuel_liters")]
     public double FuelLiters { get; init; }
@@ -78,10 +82,10 @@ public sealed record SubmitLapRequest
     public double TireWearRr { get; init; }
 
     [JsonPropertyName("ambient_temp")]
-    public double AmbientTemp { get; init; }
+    public double? AmbientTemp { get; init; }
 
     [JsonPropertyName("track_temp")]
-    public double TrackTemp { get; init; }
+    public double? TrackTemp { get; init; }
 
     /// <summary>
     /// Driver-aid levels are bytes, so values must fit 0 to 255.
@@ -143,4 +147,12 @@ public sealed record SubmitLapRequest
     [JsonPropertyName("local_cuts_allowed")]
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     public int? LocalCutsAllowed { get; init; }
+
+    /// <summary>
+    /// Set once per detected lap and resent unchanged on every retry, so the server and the local
+    /// ledger can match the attempts of one lap.
+    /// </summary>
+    [JsonPropertyName("client_lap_id")]
+    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    public string? ClientLapId { get; init; }
 }

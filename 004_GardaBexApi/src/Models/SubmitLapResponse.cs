@@ -1,3 +1,4 @@
+using System.Text.Json;
 using System.Text.Json.Serialization;
 
 namespace GardaBex.Api.Models;
@@ -46,4 +47,10 @@ public sealed record SubmitLapResponse
     /// </summary>
     [JsonPropertyName("lap_time_formatted")]
     public string? LapTimeFormatted { get; init; }
+
+    /// <summary>
+    /// Structured refusal: a code string, or a bare true from older servers; absent otherwise.
+    /// </summary>
+    [JsonPropertyName("rejected")]
+    public JsonElement Rejected { get; init; }
 }

@@ -539,4 +539,21 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
         }
         return false;
     }
+
+    /// <summary>
+    /// Decomposes the text and drops the combining marks, so "Huracán" gives "Huracan"; plain ASCII
+    /// comes back unchanged.
+    /// </summary>
+    private static string StripAccents(string input)
+    {
+        if (!HasAccent(input))
+            return input;
+        var sb = new System.Text.StringBuilder(input.Length);
+        foreach (var c in input.Normalize(System.Text.NormalizationForm.FormD))
+        {
+            if (System.Globalization.CharUnicodeInfo.GetUnicodeCategory(c) != System.Globalization.UnicodeCategory.NonSpacingMark)
+                sb.Append(c);
+        }
+        return sb.ToString().Normalize(System.Text.NormalizationForm.FormC);
+    }
 }
