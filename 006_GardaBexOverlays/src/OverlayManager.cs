@@ -267,17 +267,17 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
         }
     }
 
-    public void UpdateRecords(string personalBestFormatted, string categoryRecordFormatted, string categoryRecordPilot,
-        string categoryRecordCountryCode, int rankingPosition, int rankingTotal, string carClass)
+    public void UpdateRecords(string personalTime, string catRecord, string holderName,
+        string holderNat, int rankPos, int rankTotal, string carClass)
     {
         // Only the pilot overlay shows records; with it closed, the call does nothing.
         if (_pilot is null) return;
 
         _pilot.Dispatcher.BeginInvoke(() =>
         {
-            _pilot!.SetCategoryRecord(categoryRecordFormatted, categoryRecordPilot);
-            _pilot.SetPersonalBest(personalBestFormatted, null, false);
-            _pilot.SetRanking(rankingPosition, rankingTotal, carClass);
+            _pilot!.SetCategoryRecord(catRecord, holderName);
+            _pilot.SetPersonalBest(personalTime, null, false);
+            _pilot.SetRanking(rankPos, rankTotal, carClass);
         });
     }
 
@@ -736,13 +736,13 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
     public bool AreLiveOverlaysOpen => _raceControl is not null || _raceRadio is not null;
 
     /// <summary>
-    /// Logs the state of every open live overlay. reassert re-applies
+    /// Logs the state of every open live overlay. forceResetAlreadyVisible re-applies
     /// TopMost when the window had lost it.
     /// </summary>
-    public void DiagnoseLiveOverlays(string reason, bool reassert)
+    public void DiagnoseLiveOverlays(string reason, bool forceResetAlreadyVisible)
     {
-        DiagnoseOne("RaceControl", _raceControl, reason, reassert, logAlways: true);
-        DiagnoseOne("RaceRadio",   _raceRadio,   reason, reassert, logAlways: true);
+        DiagnoseOne("RaceControl", _raceControl, reason, forceResetAlreadyVisible, logAlways: true);
+        DiagnoseOne("RaceRadio",   _raceRadio,   reason, forceResetAlreadyVisible, logAlways: true);
     }
 
     /// <summary>

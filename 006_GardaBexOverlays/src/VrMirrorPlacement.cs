@@ -1,11 +1,14 @@
 namespace GardaBex.Overlays;
 
 /// <summary>
-/// WorldAnchored defaults to false when not passed.
+/// IsAnchorFixed (read as WorldAnchored) defaults to false when not passed.
 /// </summary>
 public sealed record VrMirrorPlacement(
     float WidthMeters,
     float ForwardZ,
     float UpY,
     float RightX,
-    bool WorldAnchored = false);
+    bool IsAnchorFixed = false)
+{
+    public bool WorldAnchored => IsAnchorFixed;
+}

@@ -65,7 +65,7 @@ public partial class BestTimesOverlay : Window
     }
 
     public void SetPlayerPosition(int position, int total) =>
-        PositionText.Text = position > 0 ? string.Create(CultureInfo.InvariantCulture, $"{position}/{total}") : "—";
+        PositionText.Text = position > 0 ? FormattableString.Invariant($"{position}/{total}") : "—";
 
     /// <summary>
     /// Redraws the ranked player list, limited to the first 12 rows.
