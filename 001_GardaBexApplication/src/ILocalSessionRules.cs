@@ -7,10 +7,9 @@ public interface ILocalSessionRules
 
     int? CutsAllowed { get; }
 
-    bool? LastReadOk => null;
+    bool? LastReadOk { get; }
 
-    global::System.Threading.Tasks.Task RefreshAsync(global::System.Threading.CancellationToken cancellationToken)
-        => global::System.Threading.Tasks.Task.CompletedTask;
+    global::System.Threading.Tasks.Task RefreshAsync(global::System.Threading.CancellationToken cancellationToken);
 }
 
 public static class LocalSessionRulesRegistry

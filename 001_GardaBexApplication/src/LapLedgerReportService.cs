@@ -90,13 +90,13 @@ public sealed class LapLedgerReportService : BackgroundService
         {
             // Delay runs on the injected clock, so a fake TimeProvider can advance past it in
             // tests.
-            await Task.Delay(StartupDelay, _clock, stoppingToken).ConfigureAwait(false);
+            await _clock.Delay(StartupDelay, stoppingToken).ConfigureAwait(false);
             await _ledger.PurgeAsync(_clock.GetUtcNow() - _retention, stoppingToken).ConfigureAwait(false);
             await SendAsync("startup", stoppingToken).ConfigureAwait(false);
-            using var timer = new PeriodicTimer(_interval, _clock);
             // If a send overruns the interval, missed ticks collapse into one immediate tick
             // rather than queueing.
-            while (await timer.WaitForNextTickAsync(stoppingToken).ConfigureAwait(false))
+            // net48 has no PeriodicTimer: the clock's Delay makes the tick, and a cancelled wait ends the loop.
+            while (await _clock.Delay(_interval, stoppingToken).ContinueWith(t => !t.IsCanceled, TaskScheduler.Default).ConfigureAwait(false))
                 await SendAsync("periodic", stoppingToken).ConfigureAwait(false);
         }
         catch (OperationCanceledException)

@@ -42,8 +42,6 @@ public sealed class LapPollingService : BackgroundService
     {
         _logger.LogInformation("Lap polling loop started (interval={Interval}).", _pollInterval);
 
-        using var timer = new PeriodicTimer(_pollInterval, _clock);
-
         // Work runs before the first wait, so the first read happens right at start.
         while (!stoppingToken.IsCancellationRequested)
         {
@@ -81,7 +79,7 @@ public sealed class LapPollingService : BackgroundService
 
             try
             {
-                await timer.WaitForNextTickAsync(stoppingToken).ConfigureAwait(false);
+                await _clock.Delay(_pollInterval, stoppingToken).ConfigureAwait(false);
             }
             catch (OperationCanceledException)
             {

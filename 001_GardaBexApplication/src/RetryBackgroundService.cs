@@ -50,10 +50,8 @@ public sealed class RetryBackgroundService : BackgroundService
     {
         _logger.LogInformation("Retry service started (interval={Interval}).", _interval);
 
-        // The timer runs on the injected TimeProvider. PeriodicTimer rejects a zero or negative
-        // period, so RetryInterval must be positive.
-        using var timer = new PeriodicTimer(_interval, _clock);
-
+        // The wait runs on the injected TimeProvider (net48 has no PeriodicTimer, so each wait is a
+        // Delay of RetryInterval after the batch).
         // The first batch runs at once on start, before any tick. Ticks that elapse during a long
         // batch collapse into one.
         while (!stoppingToken.IsCancellationRequested)
@@ -74,7 +72,7 @@ public sealed class RetryBackgroundService : BackgroundService
 
             try
             {
-                await timer.WaitForNextTickAsync(stoppingToken).ConfigureAwait(false);
+                await _clock.Delay(_interval, stoppingToken).ConfigureAwait(false);
             }
             catch (OperationCanceledException)
             {

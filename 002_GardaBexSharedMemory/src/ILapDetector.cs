@@ -26,7 +26,7 @@ public interface ILapDetector
     /// Default implementation returns <c>null</c> — only implementations that actually gate
     /// lap ticks (see <see cref="LapDetector"/>) need to track this.
     /// </summary>
-    LapDiscard? TakeDiscard() => null;
+    LapDiscard? TakeDiscard();
 }
 
 /// <summary>

@@ -52,6 +52,12 @@ public sealed record ScoringSnapshot
     /// <summary>Sector 3 del último giro del jugador, ms.</summary>
     public int PlayerSector3Ms { get; init; }
 
+    /// <summary>mLastSector1 crudo del jugador (segundos, tal como lo escribe el juego).</summary>
+    public double? PlayerRawLastSector1 { get; init; }
+
+    /// <summary>mLastSector2 crudo del jugador (segundos, acumulado S1+S2).</summary>
+    public double? PlayerRawLastSector2 { get; init; }
+
     /// <summary>Indica si el vehículo del jugador está en pit/garage en este tick.</summary>
     public bool PlayerInPits { get; init; }
 

@@ -516,7 +516,7 @@ public sealed partial class SharedMemoryReader : ISharedMemoryReader, IDisposabl
             return string.Empty;
         }
 
-        return string.Create(CultureInfo.InvariantCulture, $"{a}.{b}.{c}.{d}:{port}");
+        return FormattableString.Invariant($"{a}.{b}.{c}.{d}:{port}");
     }
 
     private static unsafe string ReadFixedString(byte* buffer, int maxLength)
@@ -561,7 +561,7 @@ public sealed partial class SharedMemoryReader : ISharedMemoryReader, IDisposabl
         // anything above 14 map to Unknown.
         return session switch
         {
-            0 => SessionType.Testday,
+            0 => SessionType.TestDay,
             >= 1 and <= 4 => SessionType.Practice,
             5 => SessionType.Qualifying,
             6 => SessionType.Warmup,

@@ -70,6 +70,7 @@ public sealed class SqliteLapLedger : ILapLedger, IDisposable
     {
         ArgumentNullException.ThrowIfNull(options);
         ArgumentException.ThrowIfNullOrWhiteSpace(options.DatabasePath);
+        SqliteProviderInit.Ensure();
 
         // Crée le dossier parent dès ici (le fichier lui-même est créé par SQLite) ;
         // le schéma est différé au premier accès.
@@ -106,7 +107,7 @@ public sealed class SqliteLapLedger : ILapLedger, IDisposable
         ArgumentNullException.ThrowIfNull(entry);
         return GuardedAsync(0L, async conn =>
         {
-            await using var cmd = conn.CreateCommand();
+            using var cmd = conn.CreateCommand();
             cmd.CommandText = """
                 INSERT INTO lap_ledger (
                     client_lap_id, captured_at, day_utc, track, car, car_class, session_type, is_online, server_name,
@@ -159,7 +160,7 @@ public sealed class SqliteLapLedger : ILapLedger, IDisposable
         ArgumentException.ThrowIfNullOrWhiteSpace(outcome);
         return GuardedAsync(0, async conn =>
         {
-            await using var cmd = conn.CreateCommand();
+            using var cmd = conn.CreateCommand();
             cmd.CommandText = """
                 UPDATE lap_ledger
                 SET outcome = $outcome,
@@ -183,7 +184,7 @@ public sealed class SqliteLapLedger : ILapLedger, IDisposable
     {
         return GuardedAsync<IReadOnlyList<LapLedgerEntry>>(Array.Empty<LapLedgerEntry>(), async conn =>
         {
-            await using var cmd = conn.CreateCommand();
+            using var cmd = conn.CreateCommand();
             cmd.CommandText = $"""
                 SELECT {SelectColumns}
                 FROM lap_ledger
@@ -193,7 +194,7 @@ public sealed class SqliteLapLedger : ILapLedger, IDisposable
                 """;
             cmd.Parameters.AddWithValue("$limit", maxCount);
             var list = new List<LapLedgerEntry>();
-            await using var reader = await cmd.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
+            using var reader = await cmd.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
             while (await reader.ReadAsync(cancellationToken).ConfigureAwait(false))
             {
                 list.Add(ReadEntry(reader));
@@ -222,11 +223,11 @@ public sealed class SqliteLapLedger : ILapLedger, IDisposable
             // empty dictionary.
             foreach (var day in days)
             {
-                await using var cmd = conn.CreateCommand();
+                using var cmd = conn.CreateCommand();
                 cmd.CommandText = "SELECT outcome, COUNT(*) FROM lap_ledger WHERE day_utc = $day GROUP BY outcome;";
                 cmd.Parameters.AddWithValue("$day", day);
                 var counters = new Dictionary<string, int>(StringComparer.Ordinal);
-                await using var reader = await cmd.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
+                using var reader = await cmd.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
                 while (await reader.ReadAsync(cancellationToken).ConfigureAwait(false))
                 {
                     counters[reader.GetString(0)] = reader.GetInt32(1);
@@ -253,14 +254,12 @@ public sealed class SqliteLapLedger : ILapLedger, IDisposable
         {
             // If any update throws, the transaction is disposed without commit and the whole batch
             // is rolled back.
-            var tx = (SqliteTransaction)await conn
-                .BeginTransactionAsync(cancellationToken)
-                .ConfigureAwait(false);
+            var tx = conn.BeginTransaction();
             try
             {
                 foreach (var (id, outcome) in rows)
                 {
-                    await using var cmd = conn.CreateCommand();
+                    using var cmd = conn.CreateCommand();
                     cmd.Transaction = tx;
                     // The outcome in the WHERE clause means a row whose outcome changed after it
                     // was read is not marked, so it stays unreported and comes back in the next
@@ -271,12 +270,12 @@ public sealed class SqliteLapLedger : ILapLedger, IDisposable
                     await cmd.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
                 }
 
-                await tx.CommitAsync(cancellationToken).ConfigureAwait(false);
+                tx.Commit();
                 return rows.Count;
             }
             finally
             {
-                await tx.DisposeAsync();
+                tx.Dispose();
             }
         }, cancellationToken);
     }
@@ -285,7 +284,7 @@ public sealed class SqliteLapLedger : ILapLedger, IDisposable
     {
         return GuardedAsync(0, async conn =>
         {
-            await using var cmd = conn.CreateCommand();
+            using var cmd = conn.CreateCommand();
             // Text comparison is enough because yyyy-MM-dd sorts like the date itself. Rows on the
             // cutoff's own UTC day are kept.
             cmd.CommandText = "DELETE FROM lap_ledger WHERE day_utc < $day;";
@@ -343,13 +342,13 @@ public sealed class SqliteLapLedger : ILapLedger, IDisposable
         await _lock.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
         {
-            await using var conn = new SqliteConnection(_connectionString);
+            using var conn = new SqliteConnection(_connectionString);
             await conn.OpenAsync(cancellationToken).ConfigureAwait(false);
             // The flag is only set after the schema batch succeeds, so a failed first attempt is
             // retried on the next call. The lock keeps the batch from running twice at once.
             if (!_initialized)
             {
-                await using var schema = conn.CreateCommand();
+                using var schema = conn.CreateCommand();
                 schema.CommandText = "PRAGMA journal_mode=WAL; PRAGMA synchronous=NORMAL;" + SchemaSql;
                 await schema.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
                 _initialized = true;

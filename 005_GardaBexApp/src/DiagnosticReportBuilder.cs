@@ -117,6 +117,9 @@ internal static class DiagnosticReportBuilder
         return informational ?? assembly.GetName().Version?.ToString(3) ?? "?";
     }
 
+    public static bool IsLmuRunning() => IsLmuProcessRunning();
+    public static bool MmfPresent(string name) => MmfExists(name);
+
     private static bool IsLmuProcessRunning() =>
         Process.GetProcessesByName("Le Mans Ultimate").Length > 0
         || Process.GetProcessesByName("LMU").Length > 0
@@ -177,7 +180,7 @@ internal static class DiagnosticReportBuilder
             using StreamReader reader = new(fs, Encoding.UTF8);
             string contents = reader.ReadToEnd();
             // The header reports the full file length even when only the tail was read.
-            return string.Create(System.Globalization.CultureInfo.InvariantCulture,
+            return FormattableString.Invariant(
                 $"[{latest.Name}, {fs.Length} bytes total]\n{contents}");
         }
         catch (Exception ex)

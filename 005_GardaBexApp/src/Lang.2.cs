@@ -7,8 +7,9 @@ namespace GardaBex.App
     /// Traductions des textes du connecteur.
     /// Ordre: fr (défaut) → en → es → it → de → nl → da → pt → pl → sk.
     /// </summary>
-    internal static class Lang
+    internal static partial class Lang
     {
+#if false // older copies of CurrentLanguage, LanguageFlags and Translations; Lang.cs holds the current ones
         /// <summary>
         /// This starts as "fr", which matches the fallback language used in Get. Changing it here
         /// changes only the default, not the fallback. It is a plain static field read on every
@@ -832,6 +833,7 @@ namespace GardaBex.App
             ["event_status_check_failed_body"] = new() { { "fr", "Impossible de vérifier votre inscription : {0}" }, { "en", "Could not verify your registration: {0}" } },
             ["race_ended_notice"] = new() { { "fr", "La course est terminée. Les overlays Race control et Race radio ont été fermés." }, { "en", "The race has ended. Race control and Race radio overlays have been closed." } }
         };
+#endif
         /// <summary>
         /// Lookup order: the active language first, then French, then the key itself. A key that
         /// exists but lacks both the active language and French returns the key, not some other

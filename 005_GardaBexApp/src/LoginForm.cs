@@ -131,7 +131,7 @@ internal sealed class LoginForm : Form
     {
         try
         {
-            var checker = new UpdateChecker(new Uri(ApiUrlConstant), GetVersion());
+            var checker = new UpdateChecker(new Uri(ApiUrlConstant), GetVersion(), UpdateChannel.Stable);
             var outcome = await checker.CheckAsync(CancellationToken.None).ConfigureAwait(true);
             // Only a mandatory outcome changes the flow. Every other outcome falls through to the
             // finally block, which unlocks the login button.

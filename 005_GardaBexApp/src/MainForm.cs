@@ -34,6 +34,8 @@ internal sealed class MainForm : Form
     private const bool VrFeatureEnabled = false;
     private readonly string _pilotName;
     private readonly OverlayManager _overlayManager;
+    /// <summary>The window's overlays, for the services that feed them (race control).</summary>
+    internal IOverlayManager Overlays => _overlayManager;
     private readonly OverlayDataSource? _overlayDataSource;
     private readonly string _pilotCountryCode;
     private readonly string _pilotTeamLogoUrl;
@@ -3162,7 +3164,7 @@ internal sealed class MainForm : Form
         return FormattableString.Invariant($"{minutes}:{seconds:00.000}");
     }
 
-    private static string GetVersion()
+    internal static string GetVersion()
     {
         // Priorité à la version informationnelle, sinon la version d'assemblée (x.y.z).
         var asm = System.Reflection.Assembly.GetExecutingAssembly();

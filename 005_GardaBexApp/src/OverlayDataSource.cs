@@ -309,15 +309,15 @@ internal sealed class OverlayDataSource : IDisposable
     {
         if (string.IsNullOrWhiteSpace(name)) return string.Empty;
         var r = name.ToLowerInvariant();
-        r = r.Replace("-", " ", StringComparison.Ordinal).Replace(".", " ", StringComparison.Ordinal);
+        r = r.Replace("-", " ").Replace(".", " ");
         // The words are removed as plain substrings, in this order. "circuit de " comes before
         // "circuit" so that the "de" goes with it; "raceway" and "circuit" have no trailing space,
         // so they are also removed from inside longer words.
         foreach (var p in new[] { "circuit de ", "autodrome ", "international ", "raceway", "circuit" })
-            r = r.Replace(p, string.Empty, StringComparison.Ordinal);
+            r = r.Replace(p, string.Empty);
         // Removing words can leave runs of spaces, so the name is split and joined again with
         // single spaces.
-        return string.Join(' ', r.Split(' ', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
+        return string.Join(' ', r.Split(' ', StringSplitOptions.RemoveEmptyEntries));
     }
 
     private static int TrackMatchScore(string a, string b)

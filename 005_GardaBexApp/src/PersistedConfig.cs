@@ -65,4 +65,9 @@ internal sealed record PersistedConfig
     /// </summary>
     [JsonPropertyName("beep_volume")]           public int BeepVolume { get; init; } = 60;
     [JsonPropertyName("dc_button_talk")]        public string DcButtonTalk { get; init; } = string.Empty;
+    /// <summary>Main window bounds in the normal state; zero size means none saved.</summary>
+    [JsonPropertyName("window_left")]           public int WindowLeft { get; init; }
+    [JsonPropertyName("window_top")]            public int WindowTop { get; init; }
+    [JsonPropertyName("window_width")]          public int WindowWidth { get; init; }
+    [JsonPropertyName("window_height")]         public int WindowHeight { get; init; }
 }

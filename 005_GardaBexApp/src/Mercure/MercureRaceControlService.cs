@@ -292,15 +292,15 @@ internal sealed class MercureRaceControlService : IDisposable
         (RaceControlSeverity Severity, string Title, TimeSpan? AutoHideAfter) mapped = eventType switch
         {
             "green" or "green_countdown" =>
-                (RaceControlSeverity.Clear, "DRAPEAU VERT", TimeSpan.FromSeconds(10)),
+                (RaceControlSeverity.Green, "DRAPEAU VERT", TimeSpan.FromSeconds(10)),
             "yellow" or "fcy_announce" or "fcy_deployed" or "fcy_countdown" =>
-                (RaceControlSeverity.Caution, "FULL COURSE YELLOW", null),
+                (RaceControlSeverity.Yellow, "FULL COURSE YELLOW", null),
             "red" =>
-                (RaceControlSeverity.Critical, "DRAPEAU ROUGE", null),
+                (RaceControlSeverity.Red, "DRAPEAU ROUGE", null),
             "vsc_announce" or "vsc_deployed" or "vsc_countdown" =>
                 (RaceControlSeverity.Vsc, "VIRTUAL SAFETY CAR", null),
             "chequered" =>
-                (RaceControlSeverity.Clear, "DRAPEAU À DAMIER", TimeSpan.FromSeconds(15)),
+                (RaceControlSeverity.Green, "DRAPEAU À DAMIER", TimeSpan.FromSeconds(15)),
             "pit_open" =>
                 (RaceControlSeverity.Info, "PIT LANE OUVERTE", TimeSpan.FromSeconds(8)),
             "pit_closed" =>
@@ -323,17 +323,17 @@ internal sealed class MercureRaceControlService : IDisposable
 
     private static RaceControlSeverity MapCatSeverity(string eventType) => eventType switch
     {
-        "cat_yellow" => RaceControlSeverity.Caution,
+        "cat_yellow" => RaceControlSeverity.Yellow,
         "cat_ready" => RaceControlSeverity.Warning,
-        "cat_green" => RaceControlSeverity.Clear,
+        "cat_green" => RaceControlSeverity.Green,
         _ => RaceControlSeverity.Info,
     };
 
     private static RaceControlSeverity MapDirectionSeverity(string type) => type switch
     {
-        "warning" => RaceControlSeverity.Caution,
+        "warning" => RaceControlSeverity.Yellow,
         "penalty" => RaceControlSeverity.Warning,
-        "alert" => RaceControlSeverity.Critical,
+        "alert" => RaceControlSeverity.Red,
         _ => RaceControlSeverity.Info,
     };
 

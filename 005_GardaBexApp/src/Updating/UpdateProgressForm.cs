@@ -64,7 +64,7 @@ internal sealed class UpdateProgressForm : Form
         {
             _bar.Value = p.Percentage;
             // Whole MiB, rounded down: 5,767,168 bytes shows as 5 MB.
-            _label.Text = string.Create(CultureInfo.InvariantCulture,
+            _label.Text = FormattableString.Invariant(
                 $"{p.BytesReceived / 1024 / 1024} MB / {p.TotalBytes / 1024 / 1024} MB ({p.Percentage}%)");
         }));
     }

@@ -64,12 +64,13 @@ internal static class UpdateSignature
 
         foreach (var keyBase64 in TrustedPublicKeys)
         {
-            using var ecdsa = ECDsa.Create();
-            ecdsa.ImportSubjectPublicKeyInfo(Convert.FromBase64String(keyBase64), out _);
+            var verifier = Org.BouncyCastle.Security.SignerUtilities.GetSigner("SHA-256withECDSA");
+            verifier.Init(false, Org.BouncyCastle.Security.PublicKeyFactory.CreateKey(Convert.FromBase64String(keyBase64)));
+            verifier.BlockUpdate(message, 0, message.Length);
 
             // Signatures must be DER-encoded sequences. A raw fixed-length r||s signature fails to
             // verify here.
-            if (ecdsa.VerifyData(message, signature, HashAlgorithmName.SHA256, DSASignatureFormat.Rfc3279DerSequence))
+            if (verifier.VerifySignature(signature))
             {
                 reason = string.Empty;
                 return true;

@@ -177,7 +177,7 @@ internal sealed class VrHostClient : IVrMirrorRegistry, IDisposable
             // account can connect.
             _pipe = new NamedPipeServerStream(
                 pipeName, PipeDirection.InOut, maxNumberOfServerInstances: 1,
-                PipeTransmissionMode.Byte, PipeOptions.CurrentUserOnly | PipeOptions.Asynchronous);
+                PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
             var exePath = Environment.ProcessPath ?? throw new InvalidOperationException("ProcessPath introuvable");
             child = Process.Start(new ProcessStartInfo
             {

@@ -8,6 +8,7 @@ using Serilog;
 using Valve.VR;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
+using Device = SharpDX.Direct3D11.Device;
 using Bitmap = System.Drawing.Bitmap;
 using Imaging = System.Drawing.Imaging;
 using Rectangle = System.Drawing.Rectangle;
@@ -52,7 +53,8 @@ internal static class VrHostProcess
                 Environment.ProcessId, parentPid);
 
             // Résout le P/Invoke « openvr_api » vers la dll locale
-            NativeLibrary.SetDllImportResolver(typeof(OpenVR).Assembly, ResolveOpenVr);
+            // (net48 has no DllImport resolver: the local dll is loaded up front, and the P/Invoke then finds it loaded)
+            ResolveOpenVr("openvr_api", typeof(OpenVR).Assembly, null);
 
             using var pipe = new NamedPipeClientStream(".", pipeName,
                 PipeDirection.InOut, PipeOptions.Asynchronous);
@@ -84,8 +86,12 @@ internal static class VrHostProcess
         }
         var local = Path.Combine(AppContext.BaseDirectory, "vr", "openvr", "openvr_api.dll");
         // Throws if the local dll is missing. This happens at the first OpenVR call.
-        return NativeLibrary.Load(local);
+        var handle = LoadLibrary(local);
+        return handle != IntPtr.Zero ? handle : throw new DllNotFoundException(local);
     }
+
+    [DllImport("kernel32", CharSet = CharSet.Unicode, SetLastError = true)]
+    private static extern IntPtr LoadLibrary(string path);
 
     private static int Loop(NamedPipeClientStream pipe, Process parent)
     {
