@@ -28,7 +28,10 @@ internal static class Program
         AppPaths.EnsureDirectories();
         // MainForm's "open logs" button and DiagnosticReportBuilder read the *.log files of this folder.
         Log.Logger = new LoggerConfiguration()
-            .MinimumLevel.Debug()
+            .MinimumLevel.Information()
+            // Per-request lines of the HTTP client and its resilience pipeline would drown the connector's own.
+            .MinimumLevel.Override("System.Net.Http", Serilog.Events.LogEventLevel.Warning)
+            .MinimumLevel.Override("Polly", Serilog.Events.LogEventLevel.Warning)
             .WriteTo.File(Path.Combine(AppPaths.LogsDirectory, "gardabex-.log"),
                 rollingInterval: RollingInterval.Day, retainedFileCountLimit: 7, shared: true,
                 formatProvider: System.Globalization.CultureInfo.InvariantCulture)
