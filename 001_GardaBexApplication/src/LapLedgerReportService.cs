@@ -93,11 +93,12 @@ public sealed class LapLedgerReportService : BackgroundService
             await _clock.Delay(StartupDelay, stoppingToken).ConfigureAwait(false);
             await _ledger.PurgeAsync(_clock.GetUtcNow() - _retention, stoppingToken).ConfigureAwait(false);
             await SendAsync("startup", stoppingToken).ConfigureAwait(false);
-            // If a send overruns the interval, missed ticks collapse into one immediate tick
-            // rather than queueing.
-            // net48 has no PeriodicTimer: the clock's Delay makes the tick, and a cancelled wait ends the loop.
-            while (await _clock.Delay(_interval, stoppingToken).ContinueWith(t => !t.IsCanceled, TaskScheduler.Default).ConfigureAwait(false))
+            // net48 has no PeriodicTimer: each send waits one interval on the clock after the last.
+            while (!stoppingToken.IsCancellationRequested)
+            {
+                await _clock.Delay(_interval, stoppingToken).ConfigureAwait(false);
                 await SendAsync("periodic", stoppingToken).ConfigureAwait(false);
+            }
         }
         catch (OperationCanceledException)
         {

@@ -52,8 +52,7 @@ public sealed class RetryBackgroundService : BackgroundService
 
         // The wait runs on the injected TimeProvider (net48 has no PeriodicTimer, so each wait is a
         // Delay of RetryInterval after the batch).
-        // The first batch runs at once on start, before any tick. Ticks that elapse during a long
-        // batch collapse into one.
+        // The first batch runs at once on start, before any wait.
         while (!stoppingToken.IsCancellationRequested)
         {
             try

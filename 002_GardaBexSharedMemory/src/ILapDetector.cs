@@ -23,8 +23,7 @@ public interface ILapDetector
     /// The most recent suppressed lap tick, if any — lets a poll loop tell "no lap tick yet"
     /// apart from "ticks are arriving but nothing useful is in the buffer" in its log output,
     /// without the detector itself deciding when to emit log lines. Cleared when read.
-    /// Default implementation returns <c>null</c> — only implementations that actually gate
-    /// lap ticks (see <see cref="LapDetector"/>) need to track this.
+    /// An implementation that gates no lap ticks returns <c>null</c> (see <see cref="LapDetector"/>).
     /// </summary>
     LapDiscard? TakeDiscard();
 }

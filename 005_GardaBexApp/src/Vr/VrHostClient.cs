@@ -173,8 +173,8 @@ internal sealed class VrHostClient : IVrMirrorRegistry, IDisposable
         Process? child = null;
         try
         {
-            // With one server instance and CurrentUserOnly, a single client from the same user
-            // account can connect.
+            // With one server instance, a single client can connect (net48 has no CurrentUserOnly;
+            // the random name is only given to the host it launches).
             _pipe = new NamedPipeServerStream(
                 pipeName, PipeDirection.InOut, maxNumberOfServerInstances: 1,
                 PipeTransmissionMode.Byte, PipeOptions.Asynchronous);

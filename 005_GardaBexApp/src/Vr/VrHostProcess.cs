@@ -85,7 +85,7 @@ internal static class VrHostProcess
             return IntPtr.Zero;
         }
         var local = Path.Combine(AppContext.BaseDirectory, "vr", "openvr", "openvr_api.dll");
-        // Throws if the local dll is missing. This happens at the first OpenVR call.
+        // Throws if the local dll is missing; it is loaded when the host starts.
         var handle = LoadLibrary(local);
         return handle != IntPtr.Zero ? handle : throw new DllNotFoundException(local);
     }
