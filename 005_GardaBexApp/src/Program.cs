@@ -94,6 +94,9 @@ internal static class Program
         }
 
         LocalSessionRulesRegistry.Current = LmuLocalApi.Instance;
+        // The overlays' browser adds "GardaBex/<version>" to its User-Agent and reports its failures here.
+        Overlays.WebView2Host.ConnectorVersion = version;
+        Overlays.WebView2Host.Warn = (message, ex) => Log.Warning(ex, "{Message}", message);
         var builder = Host.CreateApplicationBuilder();
         builder.Services.AddSerilog();
         builder.Services.AddSingleton(TimeProvider.System);

@@ -83,7 +83,7 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
             var p = Placement(kind);
             _logger.LogInformation("[overlay stand-in] Overlay opened: {Kind} at {X},{Y} size {W}x{H} opacity {Opacity}{Page}",
                 kind, p.X, p.Y, p.Width, p.Height, p.Opacity,
-                kind is OverlayKind.RaceControl or OverlayKind.RaceRadio ? $" page {_apiBase}race_overlay.php" : string.Empty);
+                kind is OverlayKind.RaceControl or OverlayKind.RaceRadio ? $" page {new Uri(new Uri(_apiBase!.AbsoluteUri.TrimEnd('/') + "/"), "race_overlay.php")}" : string.Empty);
         }
         RaiseSettings(kind, true);
     }
