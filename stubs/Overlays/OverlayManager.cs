@@ -135,9 +135,16 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
             _logger.LogInformation("[overlay stand-in] Edit mode {State} on {Kinds}", enabled ? "on" : "off", string.Join(", ", _open));
     }
 
+    private string? _lastLive;
+
     public void UpdateLiveData(OverlayLiveData data)
     {
         ArgumentNullException.ThrowIfNull(data);
+        // The App pushes live data every second; only a change (or a newly opened panel) is written.
+        var live = string.Join("|", string.Join(",", _open), data.PilotName, data.LastLapFormatted, data.LastLapHighlight,
+            data.SessionBestFormatted, data.TrackName, data.CarClass);
+        if (live == _lastLive) return;
+        _lastLive = live;
         if (IsOpen(OverlayKind.Pilot))
             _logger.LogInformation("[overlay stand-in] Pilot: {Pilot} last lap {Last} ({Highlight}), session best {Session}",
                 data.PilotName, data.LastLapFormatted, data.LastLapHighlight, data.SessionBestFormatted);
