@@ -16,9 +16,7 @@ namespace GardaBex.App;
 /// </summary>
 internal static class DeepDiagnostic
 {
-    public const string PluginDllName = "rFactor2SharedMemoryMapPlugin64.dll";
     private const string ZoneStream = ":Zone.Identifier";
-    private static readonly string[] ProcessNames = ["Le Mans Ultimate", "LMU", "LeMansUltimate"];
     public const string VcRedistDownloadPage = "https://www.microsoft.com/en-us/download/details.aspx?id=40784";
 
     /// <summary>What the in-depth check found. Paths are null when unknown.</summary>
@@ -50,10 +48,10 @@ internal static class DeepDiagnostic
         var dupes = new List<string>();
         if (lmuPath is not null)
         {
-            dllPath = Path.Combine(lmuPath, "Plugins", PluginDllName);
+            dllPath = Path.Combine(lmuPath, "Plugins", LmuInstallDetector.PluginDllName);
             dllExists = File.Exists(dllPath);
             blocked = dllExists && IsBlocked(dllPath);
-            jsonPath = Path.Combine(lmuPath, "UserData", "player", "CustomPluginVariables.JSON");
+            jsonPath = Path.Combine(lmuPath, "UserData", "player", LmuInstallDetector.CustomPluginVarsFile);
             encoding = ReadEncodingProblem(jsonPath);
             dupes.AddRange(FindDuplicates(Path.Combine(lmuPath, "Plugins")));
         }
@@ -112,8 +110,8 @@ internal static class DeepDiagnostic
         try
         {
             if (!Directory.Exists(pluginsDir)) return [];
-            return Directory.GetFiles(pluginsDir, Path.GetFileNameWithoutExtension(PluginDllName) + "*.dll")
-                .Where(f => !string.Equals(Path.GetFileName(f), PluginDllName, StringComparison.OrdinalIgnoreCase))
+            return Directory.GetFiles(pluginsDir, Path.GetFileNameWithoutExtension(LmuInstallDetector.PluginDllName) + "*.dll")
+                .Where(f => !string.Equals(Path.GetFileName(f), LmuInstallDetector.PluginDllName, StringComparison.OrdinalIgnoreCase))
                 .ToList();
         }
         catch (IOException) { return []; }
@@ -122,7 +120,7 @@ internal static class DeepDiagnostic
 
     private static (bool Running, string? ExeDir, int Modules, bool Loaded) InspectGameProcess()
     {
-        foreach (var name in ProcessNames)
+        foreach (var name in LmuProcessWatcher.ProcessNames)
         {
             var procs = Process.GetProcessesByName(name);
             try
@@ -138,7 +136,7 @@ internal static class DeepDiagnostic
                 {
                     var mods = p.Modules.Cast<ProcessModule>().ToList();
                     modules = mods.Count;
-                    loaded = mods.Any(m => string.Equals(m.ModuleName, PluginDllName, StringComparison.OrdinalIgnoreCase));
+                    loaded = mods.Any(m => string.Equals(m.ModuleName, LmuInstallDetector.PluginDllName, StringComparison.OrdinalIgnoreCase));
                 }
                 catch (Exception ex) when (ex is Win32Exception or InvalidOperationException or NotSupportedException) { }
                 return (true, dir, modules, loaded);
@@ -183,7 +181,7 @@ internal static class DeepDiagnostic
         if (deep.JsonPath is null || !File.Exists(deep.JsonPath)) return;
         var text = File.ReadAllText(deep.JsonPath, Encoding.UTF8); // detects the BOM / UTF-16 marks
         File.WriteAllText(deep.JsonPath, text.TrimStart('\uFEFF'), new UTF8Encoding(false));
-        Log.Information("CustomPluginVariables.JSON réencodé en UTF-8 sans BOM ({Old}).", deep.JsonEncodingProblem);
+        Log.Information("CustomPluginVariables.json réencodé en UTF-8 sans BOM ({Old}).", deep.JsonEncodingProblem);
     }
 
     public static void RemoveDuplicates(Result deep)

@@ -123,7 +123,7 @@ internal sealed class DeepDiagnosticForm : Form
         }
 
         Row(d.LmuPath is not null, Lang.Get("deepdiag_row_path"), d.LmuPath ?? Lang.Get("deepdiag_row_path_missing"));
-        Row(d.DllExists && !d.DllBlocked, DeepDiagnostic.PluginDllName,
+        Row(d.DllExists && !d.DllBlocked, LmuInstallDetector.PluginDllName,
             !d.DllExists ? Lang.Get("deepdiag_row_dll_missing") : d.DllBlocked ? Lang.Get("deepdiag_row_dll_blocked") : d.DllPath!);
         bool jsonOk = _install.JsonValid && d.JsonEncodingProblem is null;
         Row(jsonOk, "CustomPluginVariables.JSON", Lang.Get(jsonOk ? "deepdiag_row_json_ok" : "deepdiag_row_json_bad")
@@ -136,7 +136,7 @@ internal sealed class DeepDiagnosticForm : Form
                 : Lang.Get("deepdiag_row_samedir_bad", d.RunningExeDir, d.LmuPath));
         if (_gameRunning)
             Row(d.PluginModuleLoaded || _mmf ? true : d.ModulesInspected > 0 ? false : null, Lang.Get("deepdiag_row_mods"),
-                d.PluginModuleLoaded ? DeepDiagnostic.PluginDllName
+                d.PluginModuleLoaded ? LmuInstallDetector.PluginDllName
                 : _mmf ? Lang.Get("deepdiag_row_mods_via_mmf")
                 : d.ModulesInspected > 0 ? Lang.Get("deepdiag_row_mods_none", d.ModulesInspected)
                 : Lang.Get("deepdiag_row_mods_unknown"));

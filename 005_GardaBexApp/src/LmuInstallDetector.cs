@@ -9,9 +9,9 @@ namespace GardaBex.App;
 /// </summary>
 internal static class LmuInstallDetector
 {
-    private const string PluginDllName     = "rFactor2SharedMemoryMapPlugin64.dll";
+    internal const string PluginDllName     = "rFactor2SharedMemoryMapPlugin64.dll";
     private const string EmbeddedDllResource = "GardaBex.App.Resources.rFactor2SharedMemoryMapPlugin64.dll";
-    private const string CustomPluginVarsFile = "CustomPluginVariables.json";
+    internal const string CustomPluginVarsFile = "CustomPluginVariables.json";
     /// <summary>
     /// The diagnostic and the installer share this value. An installed file only counts as valid
     /// when its mask equals it exactly.

@@ -6,7 +6,7 @@ namespace GardaBex.App;
 /// </summary>
 internal sealed class LmuProcessWatcher : IDisposable
 {
-    private static readonly string[] ProcessNames = ["LMU", "Le Mans Ultimate", "LeMansUltimate", "rFactor2"];
+    internal static readonly string[] ProcessNames = ["LMU", "Le Mans Ultimate", "LeMansUltimate", "rFactor2"];
 
     private readonly System.Windows.Forms.Timer _timer;
     private bool _isRunning;

@@ -72,6 +72,7 @@ internal static class Program
             if (string.IsNullOrEmpty(apiKey)) return 0;
         }
         var apiBase = new Uri(config.ApiUrl);
+        var siteRoot = new Uri(apiBase, "/");
 
         // The profile on the server wins over the saved one (name, team, tester flag); offline, the saved one stays.
         var profile = Task.Run(() => PilotProfileClient.FetchAsync(apiBase, apiKey, CancellationToken.None)).GetAwaiter().GetResult();
@@ -118,7 +119,7 @@ internal static class Program
             autoStartWithLmu: config.AutoStartWithLmu);
 
         // The relay asks for its status under the site root ("api/race-positions/relay-status").
-        using var relayHttp = new HttpClient { BaseAddress = new Uri(apiBase, "/"), Timeout = TimeSpan.FromSeconds(10) };
+        using var relayHttp = new HttpClient { BaseAddress = siteRoot, Timeout = TimeSpan.FromSeconds(10) };
         relayHttp.DefaultRequestHeaders.Add("X-API-Key", apiKey);
         using var relay = new PositionRelayService(
             host.Services.GetRequiredService<ISharedMemoryReader>(),
@@ -132,7 +133,7 @@ internal static class Program
         // Race control comes from the site's own Mercure hub; the SSE client adds /.well-known/mercure.
         using var raceControl = new MercureRaceControlService(
             apiBase,
-            new Uri(apiBase, "/"),
+            siteRoot,
             apiKey,
             form.Overlays,
             host.Services.GetRequiredService<ILogger<MercureRaceControlService>>());
