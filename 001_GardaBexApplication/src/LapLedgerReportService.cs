@@ -194,7 +194,7 @@ public sealed class LapLedgerReportService : BackgroundService
                 }
                 // Any other result leaves the rows unreported, so the same rows are fetched again
                 // next cycle.
-                if (result != LedgerSendResult.Sent)
+                if (result != LedgerSendResult.Accepted)
                     return;
 
                 await _ledger

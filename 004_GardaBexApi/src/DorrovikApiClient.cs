@@ -381,7 +381,7 @@ public sealed class DorrovikApiClient : IDorrovikApiClient
             return doc.RootElement.ValueKind == JsonValueKind.Object
                 && doc.RootElement.TryGetProperty("success", out var successProp)
                 && successProp.ValueKind == JsonValueKind.True
-                    ? LedgerSendResult.Sent
+                    ? LedgerSendResult.Accepted
                     : LedgerSendResult.Failed;
         }
         catch (HttpRequestException ex)

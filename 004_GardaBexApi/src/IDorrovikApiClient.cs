@@ -17,13 +17,12 @@ public interface IDorrovikApiClient
 
     /// <summary>
     /// Marqueur posé côté client quand le serveur a refusé la requête en 403
-    /// connector_outdated. Faux par défaut.
+    /// connector_outdated.
     /// </summary>
     bool ConnectorOutdated { get; }
 
     /// <summary>
-    /// Default null, matching ConnectorOutdated being false; implementations set it only alongside
-    /// the flag.
+    /// Null while ConnectorOutdated is false; implementations set it only alongside the flag.
     /// </summary>
     string? ConnectorOutdatedMessage { get; }
 

@@ -6,7 +6,7 @@ namespace GardaBex.Api;
 public enum LedgerSendResult
 {
     /// <summary>2xx with success=true.</summary>
-    Sent,
+    Accepted,
     /// <summary>Transport or other failure; the same report may be sent again.</summary>
     Failed,
     /// <summary>HTTP 404: the server has no ledger endpoint yet.</summary>

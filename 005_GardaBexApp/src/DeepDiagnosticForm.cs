@@ -250,8 +250,8 @@ internal sealed class DeepDiagnosticForm : Form
     {
         _install = LmuInstallDetector.RunDiagnostic();
         _deep = DeepDiagnostic.Run(_install.LmuPath);
-        _gameRunning = _deep.GameRunning || DiagnosticReportBuilder.IsLmuRunning();
-        _mmf = DiagnosticReportBuilder.MmfPresent("$rFactor2SMMP_Scoring$");
+        _gameRunning = _deep.GameRunning || DiagnosticReportBuilder.IsLmuProcessRunning();
+        _mmf = DiagnosticReportBuilder.MmfExists("$rFactor2SMMP_Scoring$");
         Render();
     }
 }

@@ -117,16 +117,13 @@ internal static class DiagnosticReportBuilder
         return informational ?? assembly.GetName().Version?.ToString(3) ?? "?";
     }
 
-    public static bool IsLmuRunning() => IsLmuProcessRunning();
-    public static bool MmfPresent(string name) => MmfExists(name);
-
-    private static bool IsLmuProcessRunning() =>
+    internal static bool IsLmuProcessRunning() =>
         Process.GetProcessesByName("Le Mans Ultimate").Length > 0
         || Process.GetProcessesByName("LMU").Length > 0
         || Process.GetProcessesByName("LeMansUltimate").Length > 0;
 
     [SupportedOSPlatform("windows")]
-    private static bool MmfExists(string name)
+    internal static bool MmfExists(string name)
     {
         try
         {

@@ -163,8 +163,8 @@ internal sealed class MainForm : Form
     /// </summary>
     private VrMirrorPlacement _vrRcPlacement = new(0.9f, -1.2f, 0.1f, 0f);
     private VrMirrorPlacement _vrRrPlacement = new(0.7f, -1.2f, -0.1f, 0.3f);
-    private VrMirrorPlacement _vrRcFixedPlacement = new(0.9f, -0.8f, 0.1f, 0f, IsAnchorFixed: true);
-    private VrMirrorPlacement _vrRrFixedPlacement = new(0.7f, -0.8f, -0.2f, 0f, IsAnchorFixed: true);
+    private VrMirrorPlacement _vrRcFixedPlacement = new(0.9f, -0.8f, 0.1f, 0f, WorldAnchored: true);
+    private VrMirrorPlacement _vrRrFixedPlacement = new(0.7f, -0.8f, -0.2f, 0f, WorldAnchored: true);
     private RadioButton? _vrTargetRaceControl;
     private RadioButton? _vrTargetRaceRadio;
     private RadioButton? _vrTargetBoth;
@@ -340,13 +340,13 @@ internal sealed class MainForm : Form
                 PersistedConfigRef.VrRaceControlFixedForwardZ,
                 PersistedConfigRef.VrRaceControlFixedUpY,
                 PersistedConfigRef.VrRaceControlFixedRightX,
-                IsAnchorFixed: true);
+                WorldAnchored: true);
             _vrRrFixedPlacement = new VrMirrorPlacement(
                 PersistedConfigRef.VrRaceRadioFixedWidth,
                 PersistedConfigRef.VrRaceRadioFixedForwardZ,
                 PersistedConfigRef.VrRaceRadioFixedUpY,
                 PersistedConfigRef.VrRaceRadioFixedRightX,
-                IsAnchorFixed: true);
+                WorldAnchored: true);
         }
         // Fournisseur de placement lu à l'affichage de chaque miroir VR (mise à jour immédiate depuis le panneau).
         _overlayManager.SetVrPlacementProvider(GetVrPlacement);
@@ -2857,7 +2857,7 @@ internal sealed class MainForm : Form
             ? LapHighlight.PersonalBest
             : snap.PlayerLastLapMs == _sessionBestMs
                 ? LapHighlight.SessionBest
-                : LapHighlight.None;
+                : LapHighlight.Normal;
         // Fields with no live source here are sent as empty strings, "—" or 0. int.MaxValue means
         // "no best yet" and is shown as "—".
         _overlayManager.UpdateLiveData(new OverlayLiveData
@@ -2956,10 +2956,10 @@ internal sealed class MainForm : Form
 
         var diag = LmuInstallDetector.RunDiagnostic();
         var deep = DeepDiagnostic.Run(diag.LmuPath);
-        bool gameProcessRunning = deep.RunningExeDir is not null || DiagnosticReportBuilder.IsLmuRunning();
+        bool gameProcessRunning = deep.RunningExeDir is not null || DiagnosticReportBuilder.IsLmuProcessRunning();
         // This checks only whether the named shared-memory mapping exists; it is passed to the
         // dialog for display.
-        var smm = DiagnosticReportBuilder.MmfPresent("$rFactor2SMMP_Scoring$");
+        var smm = DiagnosticReportBuilder.MmfExists("$rFactor2SMMP_Scoring$");
         string? description;
         using (var dlg = new DeepDiagnosticForm(diag, deep, gameProcessRunning, smm))
         {

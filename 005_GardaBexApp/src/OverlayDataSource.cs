@@ -183,13 +183,13 @@ internal sealed class OverlayDataSource : IDisposable
                 var pers = data.BestPersonal;
                 var rank = data.PilotRanking;
                 _manager.UpdateRecords(
-                    personalTime:  pers?.TimeFormatted ?? "—",
-                    catRecord:     rec?.TimeFormatted  ?? "—",
-                    holderName:    rec?.PilotName      ?? string.Empty,
-                    holderNat:     rec?.Nationality    ?? string.Empty,
-                    rankPos:       rank?.Position ?? 0,
-                    rankTotal:     rank?.Total    ?? 0,
-                    carClass:      carClass);
+                    personalBestFormatted:     pers?.TimeFormatted ?? "—",
+                    categoryRecordFormatted:   rec?.TimeFormatted  ?? "—",
+                    categoryRecordPilot:       rec?.PilotName      ?? string.Empty,
+                    categoryRecordCountryCode: rec?.Nationality    ?? string.Empty,
+                    rankingPosition:           rank?.Position ?? 0,
+                    rankingTotal:              rank?.Total    ?? 0,
+                    carClass:                  carClass);
             }
         }
         catch (Exception ex) { Log.Warning(ex, "Overlay data: overlay_times.php failed."); }

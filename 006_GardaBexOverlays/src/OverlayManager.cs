@@ -267,17 +267,17 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
         }
     }
 
-    public void UpdateRecords(string personalTime, string catRecord, string holderName,
-        string holderNat, int rankPos, int rankTotal, string carClass)
+    public void UpdateRecords(string personalBestFormatted, string categoryRecordFormatted, string categoryRecordPilot,
+        string categoryRecordCountryCode, int rankingPosition, int rankingTotal, string carClass)
     {
         // Only the pilot overlay shows records; with it closed, the call does nothing.
         if (_pilot is null) return;
 
         _pilot.Dispatcher.BeginInvoke(() =>
         {
-            _pilot!.SetCategoryRecord(catRecord, holderName);
-            _pilot.SetPersonalBest(personalTime, null, false);
-            _pilot.SetRanking(rankPos, rankTotal, carClass);
+            _pilot!.SetCategoryRecord(categoryRecordFormatted, categoryRecordPilot);
+            _pilot.SetPersonalBest(personalBestFormatted, null, false);
+            _pilot.SetRanking(rankingPosition, rankingTotal, carClass);
         });
     }
 

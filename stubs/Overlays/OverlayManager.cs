@@ -154,12 +154,12 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
             _logger.LogInformation("[overlay stand-in] Career header: {Pilot} {Track} {Class}", data.PilotName, data.TrackName, data.CarClass);
     }
 
-    public void UpdateRecords(string personalTime, string catRecord, string holderName,
-        string holderNat, int rankPos, int rankTotal, string carClass)
+    public void UpdateRecords(string personalBestFormatted, string categoryRecordFormatted, string categoryRecordPilot,
+        string categoryRecordCountryCode, int rankingPosition, int rankingTotal, string carClass)
     {
         if (!IsOpen(OverlayKind.Pilot)) return;
         _logger.LogInformation("[overlay stand-in] Pilot records: category record {Record} by {Holder}, personal best {Personal}, ranking {Pos}/{Total} {Class}",
-            catRecord, holderName, personalTime, rankPos, rankTotal, carClass);
+            categoryRecordFormatted, categoryRecordPilot, personalBestFormatted, rankingPosition, rankingTotal, carClass);
     }
 
     public void UpdateBestTimes(IReadOnlyList<BestTimeEntry> entries, int playerPosition, int totalPlayers)

@@ -146,7 +146,7 @@ public class ApiTests
     }
 
     [Theory]
-    [InlineData(200, """{"success":true}""", LedgerSendResult.Sent)]
+    [InlineData(200, """{"success":true}""", LedgerSendResult.Accepted)]
     [InlineData(200, """{"success":"true"}""", LedgerSendResult.Failed)]
     [InlineData(404, "", LedgerSendResult.EndpointMissing)]
     [InlineData(413, "", LedgerSendResult.PacketRefused)]

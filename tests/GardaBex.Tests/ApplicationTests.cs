@@ -26,7 +26,7 @@ public class ApplicationTests
         public Queue<SubmitLapResult> Answers { get; } = new();
         public List<SubmitLapRequest> Laps { get; } = [];
         public List<LapLedgerReport> Reports { get; } = [];
-        public LedgerSendResult LedgerAnswer { get; set; } = LedgerSendResult.Sent;
+        public LedgerSendResult LedgerAnswer { get; set; } = LedgerSendResult.Accepted;
         public bool ConnectorOutdated => false;
         public string? ConnectorOutdatedMessage => null;
 

@@ -78,7 +78,6 @@ internal static class VrHostProcess
     private static IntPtr ResolveOpenVr(string libraryName, Assembly assembly,
         DllImportSearchPath? searchPath)
     {
-        // Returning zero leaves every other library to the default search.
         if (!string.Equals(libraryName, "openvr_api",
                 StringComparison.OrdinalIgnoreCase))
         {

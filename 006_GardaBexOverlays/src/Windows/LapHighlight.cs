@@ -8,7 +8,7 @@ public enum LapHighlight
     /// <summary>
     /// No explicit values: numbers follow declaration order, so reordering changes them.
     /// </summary>
-    None,
+    Normal,
     SessionBest,
     PersonalBest,
 }

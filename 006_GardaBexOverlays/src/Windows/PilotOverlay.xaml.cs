@@ -52,7 +52,7 @@ public partial class PilotOverlay : Window
     /// The highlight picks the colour: yellow for session best, green for personal best, white
     /// otherwise.
     /// </summary>
-    public void SetLastLap(string time, LapHighlight highlight = LapHighlight.None)
+    public void SetLastLap(string time, LapHighlight highlight = LapHighlight.Normal)
     {
         LastLapTime.Text = string.IsNullOrWhiteSpace(time) ? "—" : time;
         LastLapTime.Foreground = new SolidColorBrush(highlight switch
