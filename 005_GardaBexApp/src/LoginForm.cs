@@ -20,7 +20,8 @@ namespace GardaBex.App;
 /// <summary>
 /// First-launch dialog + sign-in form. Flat dark-red design — the same tokens
 /// the dashboard uses (<see cref="DorrovikTheme" />) so the app feels like one product.
-/// Modal: the caller blocks on <see cref="Form.ShowDialog"/> until <see cref="DialogResult.OK"/>.
+/// The caller runs it with Application.Run (it hides itself during a mandatory update) and
+/// reads <see cref="DialogResult.OK"/> once it closes.
 /// On success <see cref="UpdatedConfig"/> holds the new encrypted config.
 /// </summary>
 internal sealed class LoginForm : Form

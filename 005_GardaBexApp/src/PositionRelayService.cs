@@ -325,6 +325,9 @@ internal sealed class PositionRelayService : IDisposable
                 _isRelay = false;
                 _raceId = null;
             }
+            // The first successful answer is always reported, later ones only on a change.
+            if (_lastCheckinReported != _isRelay) CheckinChanged?.Invoke(this, _isRelay);
+            _lastCheckinReported = _isRelay;
         }
         catch (Exception ex)
         {

@@ -64,9 +64,11 @@ internal static class Program
         var apiKey = ProtectedConfigStore.DecryptApiKey(config.EncryptedApiKey);
         if (string.IsNullOrEmpty(apiKey))
         {
-            // Closing the sign-in window without signing in ends the program.
+            // Closing the sign-in window without signing in ends the program. Run, not ShowDialog:
+            // the window hides while a mandatory update runs, and hiding would end a modal loop.
             using var login = new LoginForm(config);
-            if (login.ShowDialog() != DialogResult.OK) return 0;
+            System.Windows.Forms.Application.Run(login);
+            if (login.DialogResult != DialogResult.OK) return 0;
             config = login.UpdatedConfig;
             apiKey = ProtectedConfigStore.DecryptApiKey(config.EncryptedApiKey);
             if (string.IsNullOrEmpty(apiKey)) return 0;
