@@ -378,13 +378,15 @@ internal sealed class MainForm : Form
 
         SetupTrayIcon();
 
-        // Hiding is done in Load, just before the form would first appear, so the window never
-        // shows. ShowInTaskbar stays false until ShowFromTray.
-        if (StartInTray)
-            Load += (_, _) =>
+        // Hiding is done in Shown: Application.Run makes the form visible after Load, which would
+        // undo a Hide there. ShowInTaskbar, which stays false until ShowFromTray, is set first:
+        // setting it recreates the window, and on Mono that maps it again. A game already running
+        // was seen by the watcher's first poll above, which showed the window: it stays shown.
+        if (StartInTray && !_lmuWatcher.IsLmuRunning)
+            Shown += (_, _) =>
             {
-                Hide();
                 ShowInTaskbar = false;
+                Hide();
                 try { _trayIcon?.ShowBalloonTip(4000, "GardaBex", "Lancé en arrière-plan (auto-start LMU). Double-clic sur l'icône DORROVIK dans la barre système pour ouvrir.", ToolTipIcon.Info); }
                 catch (ObjectDisposedException) { /* fenêtre fermée pendant le lancement */ }
             };
