@@ -140,12 +140,15 @@ internal static class Program
             form.Overlays,
             host.Services.GetRequiredService<ILogger<MercureRaceControlService>>());
 
-        // Started once the window has a handle, so their events can be marshalled to it.
-        form.Load += (_, _) =>
+        // Started once the window has a handle, so their events can be marshalled to it. With
+        // --autostart and the game already running, the window was shown (and loaded) in its constructor.
+        void StartRelayAndRaceControl()
         {
             relay.Start();
             raceControl.Start();
-        };
+        }
+        if (form.IsHandleCreated) StartRelayAndRaceControl();
+        else form.Load += (_, _) => StartRelayAndRaceControl();
         System.Windows.Forms.Application.Run(form);
 
         raceControl.Stop();
