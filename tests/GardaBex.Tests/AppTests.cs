@@ -1,17 +1,25 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Text.Json.Nodes;
+using GardaBex.Api.Models;
 using GardaBex.App;
+using GardaBex.App.Mercure;
 using GardaBex.App.Updating;
 using GardaBex.Overlays;
+using GardaBex.SharedMemory;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Win32;
 using Xunit;
 
 namespace GardaBex.Tests;
 
 // All 005 jobs in one class: xunit runs a class's tests one after another, and these share
-// static state (Lang.CurrentLanguage, AppPaths under a temporary data folder).
+// static state (Lang.CurrentLanguage, AppPaths under a temporary data folder). The position relay
+// test reads the process-wide scoring map, hence the collection.
+[Collection("scoring map")]
 public class AppTests
 {
     static AppTests()
@@ -22,6 +30,10 @@ public class AppTests
         Directory.CreateDirectory(data);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
         Environment.SetEnvironmentVariable("LOCALAPPDATA", data);
+        // Mono keeps HKCU in files under the home folder it read at start-up (HOME set now comes too
+        // late, MONO_REGISTRY_PATH moves only HKLM): its store is pointed at the data folder here.
+        typeof(Registry).Assembly.GetType("Microsoft.Win32.KeyHandler")?
+            .GetField("user_store", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, Path.Combine(data, "registry"));
     }
 
     private static string TempDir()
@@ -29,6 +41,12 @@ public class AppTests
         var dir = Path.Combine(Path.GetTempPath(), "gardabex-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         return dir;
+    }
+
+    /// <summary>Polls a background job's result for up to 5 s.</summary>
+    private static async Task Until(Func<bool> done)
+    {
+        for (var i = 0; i < 50 && !done(); i++) await Task.Delay(100);
     }
 
     // ---------- Config (ProtectedConfigStore) ----------
@@ -300,6 +318,129 @@ public class AppTests
         Assert.Equal(expected, LmuDisplayModeDetector.ParseConfig(ini.Split('\n')).ToString());
     }
 
+    // ---------- Pilot profile (PilotProfileClient against a loopback server) ----------
+
+    [Fact]
+    public async Task Pilot_profile_is_read_for_the_key_and_a_refused_key_gives_none()
+    {
+        var me = new JsonObject
+        {
+            ["success"] = true, ["pilot_id"] = 42, ["pilot_name"] = "Ana Silva", ["is_tester"] = false, ["is_admin"] = true,
+            ["nationality"] = "pt", ["team_name"] = "Iberia Racing", ["team_logo"] = "https://cdn.example/iberia.png",
+        };
+        using var server = new LoopbackServer((HttpListenerRequest req) => req.Url!.AbsolutePath == "/api/v3/me.php" && req.Headers["X-API-Key"] == "key-7f3a"
+            ? (200, me.ToJsonString()) : (401, "{\"success\":false,\"error\":\"invalid api key\"}"));
+        var apiBase = new Uri(server.Base, "api");
+
+        var profile = await PilotProfileClient.FetchAsync(apiBase, "key-7f3a", CancellationToken.None);
+
+        // Program copies every field into the saved config.
+        Assert.Equal(new PilotProfileClient.Profile(42, "Ana Silva", IsTester: false, IsAdmin: true, "pt", "Iberia Racing", "https://cdn.example/iberia.png"), profile);
+        Assert.Null(await PilotProfileClient.FetchAsync(apiBase, "revoked", CancellationToken.None));
+    }
+
+    // ---------- Auto-start (WindowsAutoStart, HKCU Run key) ----------
+
+    [Fact]
+    public void Auto_start_writes_the_run_entry_with_the_tray_argument_and_removes_it()
+    {
+        const string run = @"Software\Microsoft\Windows\CurrentVersion\Run";
+        WindowsAutoStart.Enable();
+        var enabled = WindowsAutoStart.IsEnabled();
+        string? command;
+        using (var key = Registry.CurrentUser.OpenSubKey(run)) command = key?.GetValue("GardaBex") as string;
+        WindowsAutoStart.Disable();
+
+        Assert.True(enabled);
+        Assert.EndsWith("\" --autostart", command);
+        using (var key = Registry.CurrentUser.OpenSubKey(run)) Assert.Null(key?.GetValue("GardaBex"));
+    }
+
+    // ---------- Record beep (SoundService) ----------
+
+    [Fact]
+    public void Record_beep_is_a_1200_hz_tone_of_110_ms_scaled_by_the_volume()
+    {
+        static (int Rate, short[] Samples) Read(byte[] wav) =>
+            (BitConverter.ToInt32(wav, 24), Enumerable.Range(0, BitConverter.ToInt32(wav, 40) / 2).Select(i => BitConverter.ToInt16(wav, 44 + 2 * i)).ToArray());
+        // PlayRecordBeeps(1) plays this one tone at Volume / 100.
+        var (rate, full) = Read(SoundService.BuildWav([(1200, 110)], 1.0));
+        var (_, half) = Read(SoundService.BuildWav([(1200, 110)], 0.5));
+
+        var nonZero = full.Where(s => s != 0).ToArray();
+        var crossings = nonZero.Skip(1).Where((s, i) => s > 0 != nonZero[i] > 0).Count();
+        int Peak(short[] samples) => samples.Max(s => Math.Abs((int)s));
+
+        Assert.Equal(rate * 110 / 1000, full.Length);
+        Assert.InRange(crossings, 2 * 1200 * 0.110 - 4, 2 * 1200 * 0.110 + 4);
+        Assert.InRange(Peak(full), 0.7 * short.MaxValue, short.MaxValue);
+        Assert.InRange(Peak(half), Peak(full) / 2 - 1, Peak(full) / 2 + 1);
+    }
+
+    // ---------- Race control (MercureRaceControlService against a loopback hub) ----------
+
+    [Fact]
+    public async Task Race_control_flags_from_the_hub_reach_the_overlay_with_their_severity()
+    {
+        using var hub = new LoopbackServer(path =>
+            path == "/api/mercure_subscribe.php?api_key=key-7f3a" ? (200, "{\"success\":true,\"topics\":[\"race/7\"],\"jwt\":\"jwt-1\"}")
+            : path == "/.well-known/mercure?topic=race%2F7&authorization=jwt-1" ? (200,
+                "id: 1\nevent: flag\ndata: {\"event_type\":\"red\",\"label\":\"Accident T3\"}\n\n" +
+                ": keep-alive\n\nid: 2\nevent: weather\ndata: {\"rain\":true}\n\n" +
+                "id: 3\nevent: flag\ndata: {\"event_type\":\"debris\",\"label\":\"Debris on track\"}\n\n")
+            : (200, string.Empty));   // a resumed stream (lastEventID=3): nothing new
+        var log = new CapturingLogger();
+        var overlays = new OverlayManager(new OverlaySettings(), log, new Uri(hub.Base, "api"), "key-7f3a");
+        overlays.Show(OverlayKind.RaceControl);
+        string[] Shown() { lock (log.Lines) return log.Lines.Where(l => l.Contains("RaceControl:")).ToArray(); }
+        using var raceControl = new MercureRaceControlService(new Uri(hub.Base, "api"), hub.Base, "key-7f3a", overlays,
+            NullLogger<MercureRaceControlService>.Instance);
+
+        raceControl.Start();
+        await Until(() => Shown().Length >= 2);
+
+        // An unknown event type is skipped; an unknown flag shows as an Info banner titled with its label.
+        Assert.Equal(new[]
+        {
+            "[overlay stand-in] RaceControl: Red DRAPEAU ROUGE Accident T3 (red)",
+            "[overlay stand-in] RaceControl: Info Debris on track  (debris)",
+        }, Shown());
+    }
+
+    // ---------- Position relay (PositionRelayService over the scoring map) ----------
+
+    [Fact]
+    public async Task Relay_posts_positions_for_its_race_and_reports_check_in_on_the_first_answer_and_on_a_change()
+    {
+        var relayOn = true;
+        using var statusHttp = new HttpClient(new FakeHandler(req => req.RequestUri!.AbsolutePath == "/api/race-positions/relay-status"
+            ? (200, relayOn ? "{\"success\":true,\"is_relay\":true,\"race_id\":7}" : "{\"success\":true,\"is_relay\":false,\"race_id\":null}")
+            : (404, "{}"))) { BaseAddress = new Uri("http://relay.test/") };
+        using var map = new ScoringMap();
+        map.Session("Spa", 10, vehicles: 2, currentEt: 1000);
+        map.Vehicle(0, "Ana", "Porsche 963 #6", "Hypercar", player: true, laps: 4, lastLap: 140);
+        map.Vehicle(1, "Bo", "Ferrari 296 GT3 #21", "GT3", player: false, laps: 3, lastLap: 150);
+        using var reader = new SharedMemoryReader(NullLogger<SharedMemoryReader>.Instance, TimeProvider.System);
+        var api = new ApplicationTests.FakeApi();
+        var checkins = new List<bool>();
+        using var relay = new PositionRelayService(reader, api, statusHttp, NullLogger<PositionRelayService>.Instance);
+        relay.CheckinChanged += (_, on) => { lock (checkins) checkins.Add(on); };
+
+        relay.Start();
+        await Until(() => { lock (api.Positions) return api.Positions.Count > 0; });
+        RacePositionsRequest posted;
+        lock (api.Positions) posted = api.Positions[0];
+        Assert.Equal((7, 1000.0), (posted.RaceId, posted.SessionTimeElapsedSec));
+        Assert.Equal(new[] { "Ana", "Bo" }, posted.Positions.Select(p => p.PilotName));
+
+        // The clock going back from 1000 s to 5 s is a new session: the status is asked at once, not in 30 s.
+        relayOn = false;
+        map.Session("Spa", 10, vehicles: 2, currentEt: 5);
+        await Until(() => { lock (checkins) return checkins.Count == 2; });
+
+        lock (checkins) Assert.Equal(new[] { true, false }, checkins);
+    }
+
     // ---------- Fakes ----------
 
     private sealed class FakeHandler(Func<HttpRequestMessage, (int Status, string Body)> answer) : HttpMessageHandler
@@ -319,7 +460,9 @@ public class AppTests
     {
         private readonly HttpListener _listener = new();
 
-        public LoopbackServer(Func<string, (int Status, string Body)> answer)
+        public LoopbackServer(Func<string, (int Status, string Body)> answer) : this((HttpListenerRequest req) => answer(req.Url!.PathAndQuery)) { }
+
+        public LoopbackServer(Func<HttpListenerRequest, (int Status, string Body)> answer)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -335,7 +478,7 @@ public class AppTests
                     HttpListenerContext ctx;
                     try { ctx = await _listener.GetContextAsync(); }
                     catch (Exception) { return; }
-                    var (status, body) = answer(ctx.Request.Url!.PathAndQuery);
+                    var (status, body) = answer(ctx.Request);
                     var bytes = Encoding.UTF8.GetBytes(body);
                     ctx.Response.StatusCode = status;
                     ctx.Response.ContentType = "application/json";

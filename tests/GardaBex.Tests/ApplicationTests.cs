@@ -20,11 +20,13 @@ public class ApplicationTests
 {
     private static readonly CancellationToken None = CancellationToken.None;
 
-    /// <summary>Stands in for the Dorrovik API: answers laps from a queue (then Success) and records what it got.</summary>
-    private sealed class FakeApi : IDorrovikApiClient
+    /// <summary>Stands in for the Dorrovik API: answers laps from a queue (then Success) and records what it got.
+    /// Also used by AppTests' position relay test.</summary>
+    internal sealed class FakeApi : IDorrovikApiClient
     {
         public Queue<SubmitLapResult> Answers { get; } = new();
         public List<SubmitLapRequest> Laps { get; } = [];
+        public List<RacePositionsRequest> Positions { get; } = [];
         public List<LapLedgerReport> Reports { get; } = [];
         public LedgerSendResult LedgerAnswer { get; set; } = LedgerSendResult.Accepted;
         public bool ConnectorOutdated => false;
@@ -36,7 +38,11 @@ public class ApplicationTests
             return Task.FromResult(Answers.Count > 0 ? Answers.Dequeue() : new SubmitLapResult.Success(Laps.Count, false, false, false));
         }
 
-        public Task<bool> SubmitRacePositionsAsync(RacePositionsRequest request, CancellationToken cancellationToken) => Task.FromResult(true);
+        public Task<bool> SubmitRacePositionsAsync(RacePositionsRequest request, CancellationToken cancellationToken)
+        {
+            lock (Positions) Positions.Add(request);
+            return Task.FromResult(true);
+        }
 
         public Task<LedgerSendResult> SubmitLapLedgerAsync(LapLedgerReport report, CancellationToken cancellationToken)
         {
