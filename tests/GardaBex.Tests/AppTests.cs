@@ -8,6 +8,7 @@ using GardaBex.App;
 using GardaBex.App.Mercure;
 using GardaBex.App.Updating;
 using GardaBex.Overlays;
+using GardaBex.Overlays.Windows;
 using GardaBex.SharedMemory;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -389,10 +390,8 @@ public class AppTests
                 ": keep-alive\n\nid: 2\nevent: weather\ndata: {\"rain\":true}\n\n" +
                 "id: 3\nevent: flag\ndata: {\"event_type\":\"debris\",\"label\":\"Debris on track\"}\n\n")
             : (200, string.Empty));   // a resumed stream (lastEventID=3): nothing new
-        var log = new CapturingLogger();
-        var overlays = new OverlayManager(new OverlaySettings(), log, new Uri(hub.Base, "api"), "key-7f3a");
-        overlays.Show(OverlayKind.RaceControl);
-        string[] Shown() { lock (log.Lines) return log.Lines.Where(l => l.Contains("RaceControl:")).ToArray(); }
+        var overlays = new RaceControlSpy();
+        RaceControlStatus[] Shown() { lock (overlays.Statuses) return overlays.Statuses.ToArray(); }
         using var raceControl = new MercureRaceControlService(new Uri(hub.Base, "api"), hub.Base, "key-7f3a", overlays,
             NullLogger<MercureRaceControlService>.Instance);
 
@@ -400,11 +399,8 @@ public class AppTests
         await Until(() => Shown().Length >= 2);
 
         // An unknown event type is skipped; an unknown flag shows as an Info banner titled with its label.
-        Assert.Equal(new[]
-        {
-            "[overlay stand-in] RaceControl: Red DRAPEAU ROUGE Accident T3 (red)",
-            "[overlay stand-in] RaceControl: Info Debris on track  (debris)",
-        }, Shown());
+        Assert.Equal(new[] { (RaceControlSeverity.Red, "DRAPEAU ROUGE", "Accident T3"), (RaceControlSeverity.Info, "Debris on track", "") },
+            Shown().Select(s => (s.Severity, s.Title, s.Subtitle)));
     }
 
     // ---------- Position relay (PositionRelayService over the scoring map) ----------
@@ -492,6 +488,32 @@ public class AppTests
         public Uri Base { get; }
 
         public void Dispose() => _listener.Close();
+    }
+
+    /// <summary>The main window's overlays as race control sees them: only the race-control banner is recorded.</summary>
+    private sealed class RaceControlSpy : IOverlayManager
+    {
+        public List<RaceControlStatus> Statuses { get; } = [];
+        public void UpdateRaceControl(RaceControlStatus status) { lock (Statuses) Statuses.Add(status); }
+        public event EventHandler? SettingsChanged { add { } remove { } }
+        public event EventHandler? RaceEnded { add { } remove { } }
+        public OverlaySettings Settings { get; } = new();
+        public bool IsOpen(OverlayKind kind) => true;
+        public void Toggle(OverlayKind kind) { }
+        public void Show(OverlayKind kind) { }
+        public void Hide(OverlayKind kind) { }
+        public void HideAll() { }
+        public void SetOpacity(OverlayKind kind, double opacity) { }
+        public double GetOpacity(OverlayKind kind) => 1;
+        public void UpdateLiveData(OverlayLiveData data) { }
+        public void UpdateBestTimes(IReadOnlyList<BestTimeEntry> entries, int playerPosition, int totalPlayers) { }
+        public void UpdateCareer(IReadOnlyList<CareerEntry> entries) { }
+        public void UpdateConnection(OverlayConnectionStatus status) { }
+        public void SetEditMode(bool enabled) { }
+        public void SetVolume(OverlayKind kind, double volume) { }
+        public double GetVolume(OverlayKind kind) => 1;
+        public void RunTestSequence() { }
+        public void Dispose() { }
     }
 
     private sealed class CapturingLogger : ILogger<OverlayManager>

@@ -157,7 +157,8 @@ public class ApplicationTests
 
         var retry = new RetryBackgroundService(s.Store, s.Api, TimeProvider.System, Fast(), NullLogger<RetryBackgroundService>.Instance, s.Ledger);
         await retry.StartAsync(None);
-        await Until(async () => await s.Store.CountPendingAsync(None) == 0);
+        // The lap leaves the cache before its ledger row is updated: wait for the row.
+        await Until(async () => (await s.LedgerRow()).Outcome == LapOutcomes.Accepted);
         await retry.StopAsync(None);
 
         Assert.Equal(2, s.Api.Laps.Count);
