@@ -381,7 +381,7 @@ internal sealed class MainForm : Form
         // Hiding is done in Shown: Application.Run makes the form visible after Load, which would
         // undo a Hide there. ShowInTaskbar, which stays false until ShowFromTray, is set first:
         // setting it recreates the window, and on Mono that maps it again. A game already running
-        // was seen by the watcher's first poll above, which showed the window: it stays shown.
+        // (seen by the watcher's first poll above) leaves the window shown.
         if (StartInTray && !_lmuWatcher.IsLmuRunning)
             Shown += (_, _) =>
             {
@@ -517,7 +517,9 @@ internal sealed class MainForm : Form
         _lmuLaunchedAt = DateTimeOffset.UtcNow;
         _exclusiveFsStreak = 0;
         SoundService.PlayReadySound();
-        if (StartInTray)
+        // A game already running at start is seen inside the constructor (the watcher's first poll):
+        // the window is not hidden then, and Application.Run shows it.
+        if (StartInTray && IsHandleCreated)
         {
             // This handler may run off the UI thread, which is why InvokeRequired is checked. Only
             // ShowFromTray is marshalled; the field writes above run on the calling thread.

@@ -140,15 +140,16 @@ internal static class Program
             form.Overlays,
             host.Services.GetRequiredService<ILogger<MercureRaceControlService>>());
 
-        // Started once the window has a handle, so their events can be marshalled to it. With
-        // --autostart and the game already running, the window was shown (and loaded) in its constructor.
-        void StartRelayAndRaceControl()
+        // Started once the window has a handle, so their events can be marshalled to it. Once only:
+        // Mono raises Load again each time the handle is recreated (ShowInTaskbar, tray hide/show).
+        EventHandler? startOnce = null;
+        startOnce = (_, _) =>
         {
+            form.Load -= startOnce;
             relay.Start();
             raceControl.Start();
-        }
-        if (form.IsHandleCreated) StartRelayAndRaceControl();
-        else form.Load += (_, _) => StartRelayAndRaceControl();
+        };
+        form.Load += startOnce;
         System.Windows.Forms.Application.Run(form);
 
         raceControl.Stop();
