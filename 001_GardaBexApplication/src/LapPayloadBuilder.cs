@@ -64,7 +64,7 @@ public sealed class LapPayloadBuilder
             AutoShift = lap.AutoShift,
             AutoClutch = lap.AutoClutch,
             // Lap is validated by the detector; simulator pit state is diagnostic only.
-            IsValidLap = !lap.InPit.GetValueOrDefault(),
+            IsValidLap = true,
             IsOnline = lap.IsOnline,
             SessionType = lap.SessionType.ToString(),
             ServerName = lap.ServerName ?? "",

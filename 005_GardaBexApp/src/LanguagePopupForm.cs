@@ -77,6 +77,7 @@ internal sealed class LanguagePopupForm : Form
 
             var tt = new ToolTip();
             tt.SetToolTip(pb, label);
+            Disposed += (_, _) => tt.Dispose();
             pb.Click += (_, _) => { ChosenLanguage = lang; DialogResult = DialogResult.OK; Close(); };
 
             Controls.Add(pb);
@@ -105,8 +106,10 @@ internal sealed class LanguagePopupForm : Form
             using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
             var bytes = await http.GetByteArrayAsync(
                 $"https://flagcdn.com/w40/{countryCode}.png").ConfigureAwait(false);
+            // GDI+ reads an image from its stream for as long as it lives, so a Bitmap copy is kept.
             using var ms  = new MemoryStream(bytes);
-            var img = Image.FromStream(ms);
+            using var src = Image.FromStream(ms);
+            var img = new Bitmap(src);
 
             // After ConfigureAwait(false) this code runs off the UI thread. BeginInvoke needs a
             // created handle, so the method bails out before calling it.

@@ -67,7 +67,9 @@ internal sealed class LmuProcessWatcher : IDisposable
             {
                 // Names are matched without the .exe extension. Any hit among the listed names
                 // counts as running.
-                if (System.Diagnostics.Process.GetProcessesByName(name).Length > 0)
+                var found = System.Diagnostics.Process.GetProcessesByName(name);
+                foreach (var process in found) process.Dispose();
+                if (found.Length > 0)
                 {
                     return true;
                 }

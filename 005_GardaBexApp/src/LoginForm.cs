@@ -271,8 +271,10 @@ internal sealed class LoginForm : Form
             // ConfigureAwait(false) lets the download finish off the UI thread. The image
             // therefore has to be marshalled back with BeginInvoke.
             var bytes = await http.GetByteArrayAsync(url).ConfigureAwait(false);
+            // GDI+ reads an image from its stream for as long as it lives, so a Bitmap copy is kept.
             using var ms = new MemoryStream(bytes);
-            var img = Image.FromStream(ms);
+            using var src = Image.FromStream(ms);
+            var img = new Bitmap(src);
 
             // BeginInvoke needs a window handle. If the handle does not exist yet, the downloaded
             // image is dropped and the flag keeps only its border.
@@ -445,6 +447,11 @@ internal sealed class LoginForm : Form
                     _error.Text = "Unexpected response.";
                     break;
             }
+        }
+        catch (Exception ex)
+        {
+            // An async void handler must not let a failure escape: it would end the program.
+            _error.Text = $"Login failed: {ex.Message}";
         }
         finally
         {

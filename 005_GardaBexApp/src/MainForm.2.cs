@@ -66,10 +66,19 @@ internal sealed class MainForm : Form
     private VrMirrorPlacement _vrRrFixedPlacement = new(0.7f, -0.8f, -0.2f, 0f, true);
     private int _personalBestMs = int.MaxValue;
     private int _sessionBestMs = int.MaxValue;
+    private string? _sessionBestKey;
 
-    public MainForm(IServiceProvider services, string pilotName, OverlayFeedConfig? overlayFeed = null)
+    // The options come in through the constructor: the constructor reads them, and an object
+    // initializer would set them only after it ends.
+    public MainForm(IServiceProvider services, string pilotName, OverlayFeedConfig? overlayFeed = null,
+        PersistedConfig? persistedConfig = null, bool startInTray = false, bool autoStartWithLmu = false,
+        bool minimizeToTrayOnLmu = false)
     {
         ArgumentNullException.ThrowIfNull(services);
+        StartInTray = startInTray;
+        AutoStartWithLmu = autoStartWithLmu;
+        MinimizeToTrayOnLmu = minimizeToTrayOnLmu;
+        PersistedConfigRef = persistedConfig;
         _services = services;
         _pilotName = pilotName ?? string.Empty;
 
@@ -300,10 +309,10 @@ internal sealed class MainForm : Form
         }
     }
 
-    public bool StartInTray { get; init; } = false;
-    public bool AutoStartWithLmu { get; init; } = false;
-    public bool MinimizeToTrayOnLmu { get; init; } = false;
-    public PersistedConfig? PersistedConfigRef { get; init; }
+    public bool StartInTray { get; }
+    public bool AutoStartWithLmu { get; }
+    public bool MinimizeToTrayOnLmu { get; }
+    public PersistedConfig? PersistedConfigRef { get; }
 
     private void BuildAccentStripe()
     {
@@ -561,6 +570,8 @@ internal sealed class MainForm : Form
         }
         _lastTrackForFlag = string.Empty;
         _lastCarForLogo = string.Empty;
+        // Out of a session: the next one starts its own session best, even on the same track.
+        _sessionBestKey = null;
     }
 
     private static Task LoadCountryFlagAsync(PictureBox target, string country)
@@ -593,8 +604,10 @@ internal sealed class MainForm : Form
             // ConfigureAwait(false) lets the download and decoding run off the UI thread; only the
             // Image assignment goes back through BeginInvoke.
             byte[] bytes = await http.GetByteArrayAsync(url).ConfigureAwait(false);
+            // GDI+ reads an image from its stream for as long as it lives, so a Bitmap copy is kept.
             using var ms = new MemoryStream(bytes);
-            var img = Image.FromStream(ms);
+            using var src = Image.FromStream(ms);
+            var img = new Bitmap(src);
             // Checked before BeginInvoke, which throws without a window handle. A second check
             // runs on the UI thread because the control can be disposed while the call is queued.
             if (target.IsDisposed || !target.IsHandleCreated) return;
@@ -2047,7 +2060,10 @@ internal sealed class MainForm : Form
     private void PushToOverlays(GardaBex.SharedMemory.ScoringSnapshot snap)
     {
         // Session best is tracked on this side from shared memory; int.MaxValue means no valid lap
-        // yet, and non-positive lap times are ignored.
+        // yet, and non-positive lap times are ignored. A new track, session type or server starts
+        // a new session best.
+        var sessionKey = snap.TrackName + "|" + snap.SessionType + "|" + snap.ServerName;
+        if (!string.Equals(sessionKey, _sessionBestKey, StringComparison.Ordinal)) { _sessionBestKey = sessionKey; _sessionBestMs = int.MaxValue; }
         if (snap.PlayerLastLapMs > 0 && snap.PlayerLastLapMs < _sessionBestMs)
             _sessionBestMs = snap.PlayerLastLapMs;
 
@@ -2429,6 +2445,9 @@ internal sealed class MainForm : Form
             LapSubmissionPipeline.LapSubmitted -= OnLapSubmittedFromPipeline;
             _uiTimer.Stop();
             _uiTimer.Dispose();
+            // However the window closed, the watcher stops and the tray icon leaves the tray.
+            _lmuWatcher.Dispose();
+            _trayIcon?.Dispose();
             _overlayDataSource?.Dispose();
             _overlayManager.Dispose();
             _vrService?.Dispose();

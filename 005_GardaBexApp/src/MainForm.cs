@@ -180,6 +180,8 @@ internal sealed class MainForm : Form
     /// </summary>
     private int _personalBestMs = int.MaxValue;
     private int _sessionBestMs = int.MaxValue;
+    /// <summary>"track|sessionType|server" of the session that <see cref="_sessionBestMs"/> belongs to.</summary>
+    private string? _sessionBestKey;
     private const int DefaultWidth = 740;
     private const int DefaultHeight = 820;
     private const int MarginPx = 50;
@@ -230,6 +232,8 @@ internal sealed class MainForm : Form
     private volatile string? _connectorOutdatedMessage;
     private bool StartInTray { get; }
     private bool AutoStartWithLmu { get; }
+    /// <summary>Kept so Dispose can detach it from the game API's static instance.</summary>
+    private EventHandler? _onCutRulesEnforced;
 
     private readonly List<Control> _streamerSectionControls = new();
     private Label? _streamerCollapsedHint;
@@ -366,7 +370,7 @@ internal sealed class MainForm : Form
         _lmuWatcher.Start();
 
         // Règles de cut imposées : balloon tip « cuts appliqués ».
-        LmuLocalApi.Instance.CutRulesEnforced += (_, _) =>
+        LmuLocalApi.Instance.CutRulesEnforced += _onCutRulesEnforced = (_, _) =>
         {
             // The handler switches to the UI thread before touching the tray icon. BeginInvoke
             // throws when the form has no handle or is disposed, and the balloon is dropped in
@@ -811,6 +815,8 @@ internal sealed class MainForm : Form
         }
         _lastTrackForFlag = string.Empty;
         _lastCarForLogo = string.Empty;
+        // Out of a session: the next one starts its own session best, even on the same track.
+        _sessionBestKey = null;
     }
 
     private static Task LoadCountryFlagAsync(PictureBox target, string country)
@@ -857,7 +863,8 @@ internal sealed class MainForm : Form
             using var img = Image.FromStream(ms);
             var clone = new Bitmap(img);
             if (target.IsDisposed || !target.IsHandleCreated) return;
-            target.BeginInvoke(() => { if (!target.IsDisposed) target.Image = clone; });
+            // The replaced copy belongs to this box alone, so it is released here.
+            target.BeginInvoke(() => { if (!target.IsDisposed) { var old = target.Image; target.Image = clone; old?.Dispose(); } });
         }
         catch { /* drapeau/logos non disponibles : placeholder conservé */ }
     }
@@ -2595,8 +2602,9 @@ internal sealed class MainForm : Form
             }
             await Task.CompletedTask.ConfigureAwait(true);
         }
-        catch
+        catch (Exception ex)
         {
+            Serilog.Log.Error(ex, "Lecture de la mémoire partagée ou mise à jour des overlays en échec.");
             SetStatus(Lang.Get("status_error_see_logs"), DorrovikTheme.Error);
         }
     }
@@ -2855,7 +2863,10 @@ internal sealed class MainForm : Form
         // The session best comes from the live snapshot. The personal best comes only from laps
         // reported as submitted, by the pipeline or the simulator. When the last lap equals both,
         // PersonalBest wins. Example: PB 105000 ms, session best 106000 ms, last lap 105000 ms
-        // gives PersonalBest.
+        // gives PersonalBest. A new track, session type or server, or a new session after leaving
+        // one (ClearLiveContext), starts a new session best.
+        var sessionKey = snap.TrackName + "|" + snap.SessionType + "|" + snap.ServerName;
+        if (!string.Equals(sessionKey, _sessionBestKey, StringComparison.Ordinal)) { _sessionBestKey = sessionKey; _sessionBestMs = int.MaxValue; }
         if (snap.PlayerLastLapMs > 0 && snap.PlayerLastLapMs < _sessionBestMs) _sessionBestMs = snap.PlayerLastLapMs;
         var highlight = snap.PlayerLastLapMs == _personalBestMs
             ? LapHighlight.PersonalBest
@@ -3187,10 +3198,14 @@ internal sealed class MainForm : Form
             // holding this form and calling into it after disposal.
             LapSubmissionPipeline.LapSubmitted -= OnLapSubmittedFromPipeline;
             LapSubmissionPipeline.LapNotAccepted -= OnLapNotAcceptedFromPipeline;
+            LmuLocalApi.Instance.CutRulesEnforced -= _onCutRulesEnforced;
             // The timer is stopped first, so no further tick runs while the objects below are
             // being disposed.
             _uiTimer.Stop();
             _uiTimer.Dispose();
+            // However the window closed, the watcher stops and the tray icon leaves the tray.
+            _lmuWatcher.Dispose();
+            _trayIcon?.Dispose();
             _overlayDataSource?.Dispose();
             _overlayManager.Dispose();
             _vrHost?.Dispose();

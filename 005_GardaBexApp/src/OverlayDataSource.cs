@@ -118,13 +118,17 @@ internal sealed class OverlayDataSource : IDisposable
         var bestScore  = 0;
         var bestId     = 0;
 
-        foreach (var (name, id) in _trackCache)
+        // Locked: two fetches for different tracks can run at once, each on the thread pool.
+        lock (_trackCache)
         {
-            var score = TrackMatchScore(normalized, NormalizeTrackName(name));
-            // Only a strictly higher score replaces the best match, so on a tie the first track in
-            // dictionary order wins, and a score of zero leaves the result at 0, which means no
-            // match.
-            if (score > bestScore) { bestScore = score; bestId = id; }
+            foreach (var (name, id) in _trackCache)
+            {
+                var score = TrackMatchScore(normalized, NormalizeTrackName(name));
+                // Only a strictly higher score replaces the best match, so on a tie the first track in
+                // dictionary order wins, and a score of zero leaves the result at 0, which means no
+                // match.
+                if (score > bestScore) { bestScore = score; bestId = id; }
+            }
         }
         return bestId;
     }
@@ -140,9 +144,12 @@ internal sealed class OverlayDataSource : IDisposable
 
             // The cache is cleared only after a usable response has arrived. A track name that
             // appears twice keeps the last id, and names compare case-insensitively.
-            _trackCache.Clear();
-            foreach (var t in response.Tracks)
-                if (!string.IsNullOrEmpty(t.TrackName)) _trackCache[t.TrackName] = t.Id;
+            lock (_trackCache)
+            {
+                _trackCache.Clear();
+                foreach (var t in response.Tracks)
+                    if (!string.IsNullOrEmpty(t.TrackName)) _trackCache[t.TrackName] = t.Id;
+            }
 
             _tracksCachedAt = DateTimeOffset.UtcNow;
             Log.Debug("Overlay data: tracks cache refreshed ({Count}).", _trackCache.Count);

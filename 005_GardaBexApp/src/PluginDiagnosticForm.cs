@@ -66,9 +66,10 @@ internal sealed class PluginDiagnosticForm : Form
         Controls.Add(recheckBtn);
 
         var openBtn = MakeSecondaryButton("Ouvrir le dossier LMU", 370, 380, 150);
-        // Enabled state is fixed from the initial diagnostic and is not refreshed by RenderStatus,
-        // while the click handler re-checks the current path.
+        // Enabled from the initial diagnostic, then again after each re-check; the click handler
+        // re-checks the current path.
         openBtn.Enabled = diag.LmuPath != null;
+        recheckBtn.Click += (_, _) => openBtn.Enabled = _current.LmuPath != null;
         openBtn.Click += (_, _) =>
         {
             if (_current.LmuPath == null) return;
@@ -165,12 +166,12 @@ internal sealed class PluginDiagnosticForm : Form
     }
 
     /// <summary>
-    /// Rebuilds the four check rows from scratch; clearing first keeps repeated re-checks from
-    /// stacking duplicate rows.
+    /// Rebuilds the four check rows from scratch; disposing the old rows first keeps repeated
+    /// re-checks from stacking duplicate rows or window handles.
     /// </summary>
     private void RenderStatus()
     {
-        _checksPanel.Controls.Clear();
+        while (_checksPanel.Controls.Count > 0) _checksPanel.Controls[0].Dispose();
         int y = 0;
 
         AddCheckRow(y, _current.LmuPath != null,

@@ -173,9 +173,9 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
             case OverlayKind.RaceControl: OpenRaceControl(); break;
             case OverlayKind.RaceRadio: OpenRaceRadio(); break;
         }
-        // Records Enabled true even when OpenRaceControl or OpenRaceRadio returned early without
-        // an API base or key, so the saved state can claim a window that never opened.
-        RaiseSettings(kind, true);
+        // Records Enabled false when OpenRaceControl or OpenRaceRadio returned early without an
+        // API base or key, so the saved state claims no window that never opened.
+        RaiseSettings(kind, IsOpen(kind));
     }
 
     public void Hide(OverlayKind kind)
@@ -271,28 +271,31 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
     public void UpdateLiveData(OverlayLiveData data)
     {
         ArgumentNullException.ThrowIfNull(data);
-        if (_pilot is not null)
+        var pilot = _pilot;
+        if (pilot is not null)
         {
-            _pilot.Dispatcher.BeginInvoke(() =>
+            pilot.Dispatcher.BeginInvoke(() =>
             {
-                _pilot.SetPilotName(data.PilotName);
-                _pilot.SetLastLap(data.LastLapFormatted, data.LastLapHighlight);
-                _pilot.SetSessionBest(data.SessionBestFormatted);
+                pilot.SetPilotName(data.PilotName);
+                pilot.SetLastLap(data.LastLapFormatted, data.LastLapHighlight);
+                pilot.SetSessionBest(data.SessionBestFormatted);
             });
         }
-        if (_bestTimes is not null)
+        var bestTimes = _bestTimes;
+        if (bestTimes is not null)
         {
-            _bestTimes.Dispatcher.BeginInvoke(() =>
+            bestTimes.Dispatcher.BeginInvoke(() =>
             {
-                _bestTimes.SetTrack(data.TrackName, data.CarClass);
+                bestTimes.SetTrack(data.TrackName, data.CarClass);
             });
         }
-        if (_career is not null)
+        var career = _career;
+        if (career is not null)
         {
-            _career.Dispatcher.BeginInvoke(() =>
+            career.Dispatcher.BeginInvoke(() =>
             {
-                _career.SetPilotName(data.PilotName);
-                _career.SetTrack(data.TrackName, data.CarClass);
+                career.SetPilotName(data.PilotName);
+                career.SetTrack(data.TrackName, data.CarClass);
             });
         }
     }
@@ -306,17 +309,18 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
         int rankingTotal,
         string? carClass)
     {
-        if (_pilot is null)
+        var pilot = _pilot;
+        if (pilot is null)
         {
             return;
         }
-        _pilot.Dispatcher.BeginInvoke(() =>
+        pilot.Dispatcher.BeginInvoke(() =>
         {
-            _pilot.SetCategoryRecord(categoryRecordFormatted, categoryRecordPilot);
+            pilot.SetCategoryRecord(categoryRecordFormatted, categoryRecordPilot);
             // The session delta and personal-best flag are always passed as null and false here,
             // whatever the caller knows.
-            _pilot.SetPersonalBest(personalBestFormatted, sessionDelta: null, isPersonalBest: false);
-            _pilot.SetRanking(rankingPosition, rankingTotal, carClass);
+            pilot.SetPersonalBest(personalBestFormatted, sessionDelta: null, isPersonalBest: false);
+            pilot.SetRanking(rankingPosition, rankingTotal, carClass);
         });
     }
 
@@ -326,35 +330,38 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
         int totalPlayers)
     {
         ArgumentNullException.ThrowIfNull(entries);
-        if (_bestTimes is null)
+        var bestTimes = _bestTimes;
+        if (bestTimes is null)
         {
             return;
         }
-        _bestTimes.Dispatcher.BeginInvoke(() =>
+        bestTimes.Dispatcher.BeginInvoke(() =>
         {
-            _bestTimes.UpdateEntries(entries);
-            _bestTimes.SetPlayerPosition(playerPosition, totalPlayers);
+            bestTimes.UpdateEntries(entries);
+            bestTimes.SetPlayerPosition(playerPosition, totalPlayers);
         });
     }
 
     public void UpdateCareer(IReadOnlyList<CareerEntry> entries)
     {
         ArgumentNullException.ThrowIfNull(entries);
-        if (_career is null)
+        var career = _career;
+        if (career is null)
         {
             return;
         }
-        _career.Dispatcher.BeginInvoke(() => _career.UpdateEntries(entries));
+        career.Dispatcher.BeginInvoke(() => career.UpdateEntries(entries));
     }
 
     public void UpdateConnection(OverlayConnectionStatus status)
     {
         ArgumentNullException.ThrowIfNull(status);
-        if (_connection is null)
+        var connection = _connection;
+        if (connection is null)
         {
             return;
         }
-        _connection.Dispatcher.BeginInvoke(() => _connection.UpdateStatus(status.Connected, status.EventName, status.OrgLogoUrl));
+        connection.Dispatcher.BeginInvoke(() => connection.UpdateStatus(status.Connected, status.EventName, status.OrgLogoUrl));
     }
 
     public void UpdateRaceControl(RaceControlStatus status)

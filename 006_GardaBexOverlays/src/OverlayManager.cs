@@ -137,8 +137,8 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
             case OverlayKind.RaceControl: OpenRaceControl(); break;
             case OverlayKind.RaceRadio:   OpenRaceRadio();   break;
         }
-        // Writes Enabled = true through RaiseSettings after the open call.
-        RaiseSettings(kind, true);
+        // Writes Enabled through RaiseSettings after the open call: false when it was refused.
+        RaiseSettings(kind, IsOpen(kind));
     }
 
     public void Hide(OverlayKind kind)
@@ -243,26 +243,30 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
         // overlays receive nothing from this push.
         ArgumentNullException.ThrowIfNull(data);
 
-        if (_pilot is not null)
+        // Each posted call keeps the window it was posted for, since a close nulls the field first.
+        var pilot = _pilot;
+        if (pilot is not null)
         {
-            _pilot.Dispatcher.BeginInvoke(() =>
+            pilot.Dispatcher.BeginInvoke(() =>
             {
-                _pilot!.SetPilotName(data.PilotName);
-                _pilot.SetLastLap(data.LastLapFormatted, data.LastLapHighlight);
-                _pilot.SetSessionBest(data.SessionBestFormatted);
+                pilot.SetPilotName(data.PilotName);
+                pilot.SetLastLap(data.LastLapFormatted, data.LastLapHighlight);
+                pilot.SetSessionBest(data.SessionBestFormatted);
             });
         }
-        if (_bestTimes is not null)
+        var bestTimes = _bestTimes;
+        if (bestTimes is not null)
         {
-            _bestTimes.Dispatcher.BeginInvoke(() =>
-                _bestTimes!.SetTrack(data.TrackName, data.CarClass));
+            bestTimes.Dispatcher.BeginInvoke(() =>
+                bestTimes.SetTrack(data.TrackName, data.CarClass));
         }
-        if (_career is not null)
+        var career = _career;
+        if (career is not null)
         {
-            _career.Dispatcher.BeginInvoke(() =>
+            career.Dispatcher.BeginInvoke(() =>
             {
-                _career!.SetPilotName(data.PilotName);
-                _career.SetTrack(data.TrackName, data.CarClass);
+                career.SetPilotName(data.PilotName);
+                career.SetTrack(data.TrackName, data.CarClass);
             });
         }
     }
@@ -271,13 +275,14 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
         string categoryRecordCountryCode, int rankingPosition, int rankingTotal, string carClass)
     {
         // Only the pilot overlay shows records; with it closed, the call does nothing.
-        if (_pilot is null) return;
+        var pilot = _pilot;
+        if (pilot is null) return;
 
-        _pilot.Dispatcher.BeginInvoke(() =>
+        pilot.Dispatcher.BeginInvoke(() =>
         {
-            _pilot!.SetCategoryRecord(categoryRecordFormatted, categoryRecordPilot);
-            _pilot.SetPersonalBest(personalBestFormatted, null, false);
-            _pilot.SetRanking(rankingPosition, rankingTotal, carClass);
+            pilot.SetCategoryRecord(categoryRecordFormatted, categoryRecordPilot);
+            pilot.SetPersonalBest(personalBestFormatted, null, false);
+            pilot.SetRanking(rankingPosition, rankingTotal, carClass);
         });
     }
 
@@ -286,12 +291,13 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
         // Null entries throw even when the overlay is closed.
         ArgumentNullException.ThrowIfNull(entries);
 
-        if (_bestTimes is null) return;
+        var bestTimes = _bestTimes;
+        if (bestTimes is null) return;
 
-        _bestTimes.Dispatcher.BeginInvoke(() =>
+        bestTimes.Dispatcher.BeginInvoke(() =>
         {
-            _bestTimes!.UpdateEntries(entries);
-            _bestTimes.SetPlayerPosition(playerPosition, totalPlayers);
+            bestTimes.UpdateEntries(entries);
+            bestTimes.SetPlayerPosition(playerPosition, totalPlayers);
         });
     }
 
@@ -299,10 +305,11 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
     {
         ArgumentNullException.ThrowIfNull(entries);
 
-        if (_career is null) return;
+        var career = _career;
+        if (career is null) return;
 
-        _career.Dispatcher.BeginInvoke(() =>
-            _career!.UpdateEntries(entries));
+        career.Dispatcher.BeginInvoke(() =>
+            career.UpdateEntries(entries));
     }
 
     /// <summary>
@@ -312,10 +319,11 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
     {
         ArgumentNullException.ThrowIfNull(status);
 
-        if (_connection is null) return;
+        var connection = _connection;
+        if (connection is null) return;
 
-        _connection.Dispatcher.BeginInvoke(() =>
-            _connection.UpdateStatus(status.Connected, status.EventName, status.OrgLogoUrl));
+        connection.Dispatcher.BeginInvoke(() =>
+            connection.UpdateStatus(status.Connected, status.EventName, status.OrgLogoUrl));
     }
 
     /// <summary>
@@ -458,8 +466,8 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
         _testActive = true;
         _testLoop = loop;
 
-        if (_connection is not null)
-            _connection.Dispatcher.BeginInvoke(() => _connection.UpdateStatus(true, "TEST", string.Empty));
+        var connection = _connection;
+        connection?.Dispatcher.BeginInvoke(() => connection.UpdateStatus(true, "TEST", string.Empty));
         // These flags are set before Show. At the end, only overlays the test opened itself are
         // closed; overlays the user already had open are sent back to live instead.
         _testOpenedRc = !IsOpen(OverlayKind.RaceControl);
@@ -478,6 +486,8 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
         rr?.Dispatcher.BeginInvoke(() => rr.NavigateToTest(rrUrl, initialFallback: false));
         _logger.LogInformation("Séquence de test des overlays lancée (RC ouvert par le test : {Rc}, Radio : {Rr}, en boucle : {Loop}).",
             _testOpenedRc, _testOpenedRr, loop);
+        // With neither page to wait for, the run ends here as it would after both pages.
+        if (!loop && _testRcDone && _testRrDone) StopTestSequence();
     }
 
     private void OnTestPageEnded(bool isRaceControl)
@@ -529,7 +539,8 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
         _testLoop = false;
         // Always reports connected with "LIVE" when the test ends, whatever the status was before
         // the test replaced it with "TEST".
-        if (_connection is not null) _connection.Dispatcher.BeginInvoke(() => _connection.UpdateStatus(true, "LIVE", string.Empty));
+        var connection = _connection;
+        connection?.Dispatcher.BeginInvoke(() => connection.UpdateStatus(true, "LIVE", string.Empty));
         if (!_testRcDone)
         {
             if (_testOpenedRc) Hide(OverlayKind.RaceControl);

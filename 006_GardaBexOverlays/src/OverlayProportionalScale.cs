@@ -65,12 +65,12 @@ public static class OverlayProportionalScale
                     return;
                 }
                 // Falls back to the declared Width/Height when layout still reports 0; both are
-                // NaN under SizeToContent, and NaN fails the next check.
+                // NaN under SizeToContent, and NaN fails the next check as 0 does.
                 state.DesignWidth = window.ActualWidth > 0 ? window.ActualWidth : window.Width;
                 state.DesignHeight = window.ActualHeight > 0 ? window.ActualHeight : window.Height;
                 // Without a positive design size the ratios below would divide by zero or NaN, so
                 // scaling stays off until a later Loaded.
-                if (state.DesignWidth <= 0 || state.DesignHeight <= 0)
+                if (!(state.DesignWidth > 0) || !(state.DesignHeight > 0))
                 {
                     return;
                 }
@@ -97,7 +97,7 @@ public static class OverlayProportionalScale
 
     private static void ApplyScale(Window window, ScaleState state)
     {
-        if (state.DesignWidth <= 0 || state.DesignHeight <= 0)
+        if (!(state.DesignWidth > 0) || !(state.DesignHeight > 0))
         {
             return; // not yet past Loaded; layout pass is still settling
         }

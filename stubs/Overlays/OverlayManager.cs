@@ -73,7 +73,7 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
 
     public void Show(OverlayKind kind)
     {
-        // As in the WPF manager, the live overlays need an API base and key; Enabled is written anyway.
+        // As in the WPF manager, the live overlays need an API base and key; Enabled says whether it opened.
         if (kind is OverlayKind.RaceControl or OverlayKind.RaceRadio && (_apiBase is null || string.IsNullOrEmpty(_apiKey)))
         {
             _logger.LogWarning("[overlay stand-in] {Kind} toggle ignored: no apiBase/apiKey wired into OverlayManager.", kind);
@@ -85,7 +85,7 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
                 kind, p.X, p.Y, p.Width, p.Height, p.Opacity,
                 kind is OverlayKind.RaceControl or OverlayKind.RaceRadio ? $" page {new Uri(new Uri(_apiBase!.AbsoluteUri.TrimEnd('/') + "/"), "race_overlay.php")}" : string.Empty);
         }
-        RaiseSettings(kind, true);
+        RaiseSettings(kind, IsOpen(kind));
     }
 
     public void Hide(OverlayKind kind)

@@ -152,6 +152,16 @@ public class AppTests
         Assert.Equal("signature illisible", reason);
     }
 
+    [Fact]
+    public void Update_attempts_keep_counting_while_an_older_beta_runs_and_clear_once_the_target_runs()
+    {
+        var first = UpdateAttemptTracker.RecordAttempt("3.0.70b");
+        UpdateAttemptTracker.ClearIfUpgraded("3.0.9b");   // older: 9 < 70, though "3.0.9b" sorts after "3.0.70b"
+        Assert.Equal(first + 1, UpdateAttemptTracker.RecordAttempt("3.0.70b"));
+        UpdateAttemptTracker.ClearIfUpgraded("3.0.70b");
+        Assert.Equal(1, UpdateAttemptTracker.RecordAttempt("3.0.70b"));
+    }
+
     // ---------- Plugin install (LmuInstallDetector) ----------
 
     [Fact]
@@ -376,6 +386,34 @@ public class AppTests
         Assert.InRange(crossings, 2 * 1200 * 0.110 - 4, 2 * 1200 * 0.110 + 4);
         Assert.InRange(Peak(full), 0.7 * short.MaxValue, short.MaxValue);
         Assert.InRange(Peak(half), Peak(full) / 2 - 1, Peak(full) / 2 + 1);
+    }
+
+    // ---------- Wheel push-to-talk (WheelInputService over the stand-in wheel) ----------
+
+    [Fact]
+    public async Task Wheel_button_press_and_release_reach_the_handlers_even_when_a_handler_throws()
+    {
+        var buttons = Path.Combine(TempDir(), "wheel");
+        File.WriteAllText(buttons, "4");
+        Environment.SetEnvironmentVariable(SharpDX.DirectInput.DirectInput.ButtonsFileVariable, buttons);
+        var events = new List<string>();
+        try
+        {
+            using var wheel = new GardaBex.App.Input.WheelInputService();
+            wheel.ButtonPressed += (_, e) => { lock (events) events.Add("down " + e.Binding.ButtonIndex); };
+            wheel.ButtonPressed += (_, _) => throw new FormatException("a faulty handler");
+            wheel.ButtonReleased += (_, e) => { lock (events) events.Add("up " + e.Binding.ButtonIndex); };
+            wheel.Start();
+            await Until(() => { lock (events) return events.Count == 1; });
+            File.WriteAllText(buttons, string.Empty);
+            await Until(() => { lock (events) return events.Count == 2; });
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable(SharpDX.DirectInput.DirectInput.ButtonsFileVariable, null);
+        }
+
+        Assert.Equal(new[] { "down 4", "up 4" }, events);
     }
 
     // ---------- Race control (MercureRaceControlService against a loopback hub) ----------

@@ -108,7 +108,7 @@ public class ApplicationTests
         LapSubmissionPipeline.LapSubmitted += onSubmitted;
         try
         {
-            await s.Pipeline.ProcessAsync(Lap(), None);
+            await s.Pipeline.ProcessAsync(Lap() with { InPit = true }, None);
         }
         finally
         {
@@ -118,6 +118,7 @@ public class ApplicationTests
         var sent = Assert.Single(s.Api.Laps);
         var row = await s.LedgerRow();
         Assert.Equal((215_000, "Le Mans", "connector-2.0.0"), (sent.LapTimeMs, sent.TrackName, sent.LmuVersion));
+        Assert.Equal((true, 1), (sent.IsValidLap, sent.InPit)); // pit state is sent, it does not void the lap
         Assert.Equal((sent.ClientLapId, LapOutcomes.Accepted, 200), (row.ClientLapId, row.Outcome, row.HttpStatus));
         Assert.Equal(0, await s.Store.CountPendingAsync(None));
         Assert.Equal(215_000, submitted!.LapTimeMs);

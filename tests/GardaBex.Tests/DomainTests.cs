@@ -15,6 +15,8 @@ public class DomainTests
     [InlineData("Zeta Prototype #7", "Hypercar", "Zeta Prototype")]               // text before the number
     [InlineData("Custom Livery 911 GT3 R #12", "GT3", "Porsche 911 GT3 R")]       // custom catch-all, car code
     [InlineData("  Unknown Car  ", "GT3", "Unknown Car")]                         // nothing matches
+    [InlineData("Proton Competition #99", "LMP2", "ORECA 07 Gibson")]            // team block, LMP2 class
+    [InlineData("AF Corse #83", "LMP2", "ORECA 07 Gibson")]                      // no model number, LMP2 class
     public void CarNameNormalizer_maps_raw_names(string raw, string carClass, string expected)
         => Assert.Equal(expected, new CarNameNormalizer().Normalize(raw, carClass));
 

@@ -117,7 +117,7 @@ public sealed class WheelInputService : IDisposable
             try
             {
                 // Enumeration runs on the polling thread, so _lastEnumerationUtc needs no lock.
-                EnumerateIfDue();
+                EnumerateIfDue(token);
                 PollOnce();
             }
             catch (SharpDX.SharpDXException) { /* device unplugged.. skip */ }
@@ -133,7 +133,7 @@ public sealed class WheelInputService : IDisposable
         }
     }
 
-    private void EnumerateIfDue()
+    private void EnumerateIfDue(CancellationToken token)
     {
         var now = DateTime.UtcNow;
         // MinValue as the initial stamp makes the first call enumerate immediately.
@@ -144,6 +144,8 @@ public sealed class WheelInputService : IDisposable
         var instances = _di.GetDevices(DeviceClass.GameControl, DeviceEnumerationFlags.AttachedOnly);
         lock (_lock)
         {
+            // A Stop during the scan has already disposed the devices: nothing is added after it.
+            if (token.IsCancellationRequested) return;
             // Déconnexions
             for (int i = _devices.Count - 1; i >= 0; i--)
             {
@@ -160,9 +162,10 @@ public sealed class WheelInputService : IDisposable
             foreach (var inst in instances)
             {
                 if (_devices.Any(d => d.InstanceGuid == inst.InstanceGuid)) continue;
+                Joystick? joy = null;
                 try
                 {
-                    var joy = new Joystick(_di, inst.InstanceGuid);
+                    joy = new Joystick(_di, inst.InstanceGuid);
                     joy.Properties.BufferSize = 64;
                     joy.Acquire();
                     _devices.Add(new TrackedDevice
@@ -174,7 +177,11 @@ public sealed class WheelInputService : IDisposable
                         Joystick = joy,
                     });
                 }
-                catch (SharpDX.SharpDXException) { /* unable to acquire, retry later */ }
+                catch (SharpDX.SharpDXException)
+                {
+                    // Unable to acquire, retry later with a new handle; this one is released.
+                    try { joy?.Dispose(); } catch (SharpDX.SharpDXException) { }
+                }
             }
         }
     }
@@ -210,7 +217,7 @@ public sealed class WheelInputService : IDisposable
                         {
                             ButtonPressed?.Invoke(this, (new DeviceButton(dev.InstanceGuid, i), dev.ProductName));
                         }
-                        catch (InvalidOperationException) { /* handler threw — keep loop alive */ }
+                        catch (Exception) { /* handler threw — keep loop alive */ }
                     }
                     else if (!now && prev)
                     {
@@ -218,7 +225,7 @@ public sealed class WheelInputService : IDisposable
                         {
                             ButtonReleased?.Invoke(this, (new DeviceButton(dev.InstanceGuid, i), dev.ProductName));
                         }
-                        catch (InvalidOperationException) { }
+                        catch (Exception) { }
                     }
                     // Updated even if a handler threw, so one failing handler does not make the
                     // same press repeat every cycle.

@@ -119,9 +119,10 @@ internal sealed class PositionRelayService : IDisposable
                     }
                 }
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (ct.IsCancellationRequested)
             {
-                // Cancellation from the token ends the loop; all other errors only skip this tick.
+                // Cancellation from the token ends the loop; all other errors, an HTTP timeout
+                // among them, only skip this tick.
                 break;
             }
             catch (Exception ex)

@@ -114,14 +114,14 @@ internal static class UpdateAttemptTracker
         }
     }
 
-    // Drops any "+build" suffix, then compares as System.Version when both
-    // parse, falling back to an ordinal string compare otherwise.
+    // Drops any "+build" suffix and a beta "b", then compares as System.Version
+    // when both parse, falling back to an ordinal string compare otherwise.
     private static int CompareVersions(string a, string b)
     {
-        var pa = a.Split('+')[0];
-        var pb = b.Split('+')[0];
-        // System.Version needs two to four numeric parts, so "3" or "3.0.65b" falls through to the
-        // ordinal compare, where "3.10" sorts before "3.9".
+        var pa = a.Split('+')[0].TrimEnd('b', 'B');
+        var pb = b.Split('+')[0].TrimEnd('b', 'B');
+        // System.Version needs two to four numeric parts, so "3" falls through to the ordinal
+        // compare, where "3.10" sorts before "3.9"; "3.0.65b" compares as 3.0.65.
         if (Version.TryParse(pa, out var va) && Version.TryParse(pb, out var vb))
         {
             return va.CompareTo(vb);

@@ -112,9 +112,11 @@ internal sealed class VrOverlayService : IVrMirrorRegistry, IDisposable
         }
 
         // The timer is disposed first so no new tick begins while handles are destroyed. A tick
-        // already running can still call OpenVR until it finishes.
+        // already running is waited for (each capture gives up after CaptureTimeout), so it
+        // cannot push pixels through the handles destroyed below.
         _captureTimer?.Dispose();
         _captureTimer = null;
+        SpinWait.SpinUntil(() => !_captureInFlight, CaptureTimeout + CaptureTimeout);
 
         try
         {

@@ -117,8 +117,10 @@ public partial class ConnectionOverlay : Window
         }
 
         // Set before the download starts, so repeated calls with the same URL while a fetch is
-        // running can start another fetch.
+        // running can start another fetch. The old source is dropped so that a failed download
+        // leaves it null and no earlier logo stands for this URL.
         _cachedLogoUrl = fullUrl;
+        OrgLogo.Source = null;
         // Fire-and-forget: the caller returns at once and the logo appears when the download
         // completes.
         _ = LoadAsync(fullUrl);
@@ -133,6 +135,8 @@ public partial class ConnectionOverlay : Window
             var data    = await _imageHttp.GetByteArrayAsync(url).ConfigureAwait(false);
             await Dispatcher.BeginInvoke(new Action(() =>
             {
+                // A disconnect or a newer URL since this download started wins over it.
+                if (!string.Equals(url, _cachedLogoUrl, StringComparison.Ordinal)) return;
                 try
                 {
                     var bmp = new BitmapImage();
@@ -152,8 +156,8 @@ public partial class ConnectionOverlay : Window
         }
         catch (System.Net.Http.HttpRequestException)
         {
-            // Network failures hide the logo but keep the URL cached; because the source stays as
-            // before, the cache check decides whether a retry happens.
+            // Network failures hide the logo but keep the URL cached; the source stays null, so the
+            // next call with this URL retries.
             await Dispatcher.BeginInvoke(() => OrgLogo.Visibility = Visibility.Collapsed);
         }
         catch (TaskCanceledException)

@@ -154,12 +154,12 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
         "Ligier JS P325", "Ligier JS P320",
         "Duqueine D09",
         // GTE
+        "Aston Martin Vantage AMR LMGT3", // the LMGT3 variant contains the GTE name, so it comes first
         "Aston Martin Vantage AMR",
         "Chevrolet Corvette C8.R", "Corvette C8.R",
         "Ferrari 488 GTE Evo", "Ferrari 488 GTE",
         "Porsche 911 RSR-19", "Porsche 911 RSR",
         // GT3 — specific variants (must come before generic)
-        "Aston Martin Vantage AMR LMGT3",
         "BMW M4 LMGT3",
         "Chevrolet Corvette Z06 LMGT3.R",
         "Ferrari 296 LMGT3",
@@ -319,6 +319,7 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
             if (isGt3) return "Ferrari 296 GT3";
             if (isGte) return "Ferrari 488 GTE Evo";
             if (isHypercar) return "Ferrari 499P";
+            if (isLmp2) return "ORECA 07 Gibson";
             // With no recognised class, the model number in the name decides, and the default is
             // the hypercar.
             if (name.Contains("296", Ic)) return "Ferrari 296 GT3";
@@ -385,6 +386,7 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
             if (isHypercar) return "Porsche 963";
             if (isGt3) return "Ford Mustang GT3";
             if (isGte) return "Porsche 911 RSR-19";
+            if (isLmp2) return "ORECA 07 Gibson";
             return "Ford Mustang GT3";
         }
 
