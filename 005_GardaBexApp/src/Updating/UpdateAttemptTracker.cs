@@ -45,7 +45,8 @@ internal static class UpdateAttemptTracker
         {
             return;
         }
-        if (CompareVersions(runningVersion, version) >= 0)
+        // Compared as the update check compares, so a beta "b" suffix reads the same here.
+        if (UpdateChecker.CompareVersions(runningVersion, version) >= 0)
         {
             try
             {
@@ -112,20 +113,5 @@ internal static class UpdateAttemptTracker
         {
             Serilog.Log.Warning(ex, "Could not persist update attempt counter.");
         }
-    }
-
-    // Drops any "+build" suffix and a beta "b", then compares as System.Version
-    // when both parse, falling back to an ordinal string compare otherwise.
-    private static int CompareVersions(string a, string b)
-    {
-        var pa = a.Split('+')[0].TrimEnd('b', 'B');
-        var pb = b.Split('+')[0].TrimEnd('b', 'B');
-        // System.Version needs two to four numeric parts, so "3" falls through to the ordinal
-        // compare, where "3.10" sorts before "3.9"; "3.0.65b" compares as 3.0.65.
-        if (Version.TryParse(pa, out var va) && Version.TryParse(pb, out var vb))
-        {
-            return va.CompareTo(vb);
-        }
-        return string.CompareOrdinal(pa, pb);
     }
 }
