@@ -18,7 +18,7 @@ if [ ${#need[@]} -gt 0 ]; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}"
 fi
 
-for project in 005_GardaBexApp/GardaBex.App.csproj stubs/Overlays/GardaBex.Overlays.Stub.csproj stubs/Lmu/Lmu.csproj; do
+for project in GardaBex.App/GardaBex.App.csproj stubs/Overlays/GardaBex.Overlays.Stub.csproj stubs/Lmu/Lmu.csproj; do
   echo "building $project"
   dotnet build "$project" -c Release -nologo -v q -clp:ErrorsOnly
 done
@@ -26,7 +26,7 @@ done
 # run/: the connector with its dlls, the Mono overlays stand-in over the WPF build, the game stand-in and its session.
 rm -rf "$run"
 mkdir -p "$run"
-cp -r 005_GardaBexApp/bin/Release/net48/. "$run/"
+cp -r GardaBex.App/bin/Release/net48/. "$run/"
 cp stubs/Overlays/bin/Release/net48/GardaBex.Overlays.dll "$run/"
 cp stubs/Lmu/bin/Release/net48/LMU.exe stubs/Lmu/session.sample.json "$run/"
 # The connector runs inside LMU.exe, so that process needs the connector's assembly binding redirects.

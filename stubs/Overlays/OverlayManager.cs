@@ -1,4 +1,4 @@
-// Stand-in for 006's WPF OverlayManager, for runs under Mono (no WPF there): same public members, panel state kept in the settings, what each panel would show written to the log.
+// Stand-in for GardaBex.Overlays' WPF OverlayManager, for runs under Mono (no WPF there): same public members, panel state kept in the settings, what each panel would show written to the log.
 using Microsoft.Extensions.Logging;
 using GardaBex.Overlays.Windows;
 

@@ -1,4 +1,4 @@
-// Stand-in for 006's WebView2Host, for runs under Mono (no WebView2 there): only the settings the App hands on.
+// Stand-in for GardaBex.Overlays' WebView2Host, for runs under Mono (no WebView2 there): only the settings the App hands on.
 namespace GardaBex.Overlays;
 
 public static class WebView2Host

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace GardaBex.Tests;
 
-// All 005 jobs in one class: xunit runs a class's tests one after another, and these share
+// All GardaBex.App jobs in one class: xunit runs a class's tests one after another, and these share
 // static state (Lang.CurrentLanguage, AppPaths under a temporary data folder). The position relay
 // test reads the process-wide scoring map, hence the collection.
 [Collection("scoring map")]
