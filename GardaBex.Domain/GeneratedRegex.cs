@@ -19,9 +19,9 @@ namespace System.Text.RegularExpressions
         internal static Regex For(Type owner, [CallerMemberName] string method = "") =>
             _cache.GetOrAdd(owner.FullName + "." + method, _ =>
             {
-                var a = owner.GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)!
+                var attribute = owner.GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)!
                     .GetCustomAttribute<GeneratedRegexAttribute>()!;
-                return new Regex(a.Pattern, a.Options);
+                return new Regex(attribute.Pattern, attribute.Options);
             });
     }
 }

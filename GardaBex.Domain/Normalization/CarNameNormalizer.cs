@@ -13,25 +13,25 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
     /// Shared ordinal, case-insensitive comparison for every substring test below, so "oreca" and
     /// "ORECA" match alike.
     /// </summary>
-    private static readonly StringComparison Ic = StringComparison.OrdinalIgnoreCase;
+    private static readonly StringComparison IgnoreCase = StringComparison.OrdinalIgnoreCase;
 
     /// <summary>
     /// The class sets compare case-insensitively, but a class only matches if its spacing and
     /// separators are the same as an entry after trimming, e.g. "GTD PRO" but not "GTDPRO".
     /// </summary>
-    private static readonly System.Collections.Frozen.FrozenSet<string> _gt3Classes =
+    private static readonly FrozenSet<string> _gt3Classes =
         new[] { "GT3", "LMGT3", "GTD", "GTD PRO" }.ToFrozenSet(StringComparer.OrdinalIgnoreCase);
 
-    private static readonly System.Collections.Frozen.FrozenSet<string> _gteClasses =
+    private static readonly FrozenSet<string> _gteClasses =
         new[] { "GTE", "LMGTE", "GTE PRO", "GTE AM" }.ToFrozenSet(StringComparer.OrdinalIgnoreCase);
 
-    private static readonly System.Collections.Frozen.FrozenSet<string> _hypercarClasses =
+    private static readonly FrozenSet<string> _hypercarClasses =
         new[] { "HYPERCAR", "LMH", "LMDH", "LMP1" }.ToFrozenSet(StringComparer.OrdinalIgnoreCase);
 
-    private static readonly System.Collections.Frozen.FrozenSet<string> _lmp2Classes =
+    private static readonly FrozenSet<string> _lmp2Classes =
         new[] { "LMP2", "LMP2_ELMS", "LMP2-ELMS" }.ToFrozenSet(StringComparer.OrdinalIgnoreCase);
 
-    private static readonly System.Collections.Frozen.FrozenSet<string> _lmp3Classes =
+    private static readonly FrozenSet<string> _lmp3Classes =
         new[] { "LMP3", "P3" }.ToFrozenSet(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>
@@ -291,30 +291,30 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
         {
             // In LMP3, an ORECA or Gibson label maps to the Ginetta, because no ORECA model
             // belongs to that class.
-            if (name.Contains("ORECA", Ic) || name.Contains("Gibson", Ic))
+            if (name.Contains("ORECA", IgnoreCase) || name.Contains("Gibson", IgnoreCase))
                 return "Ginetta G61-LT-P325 EVO";
         }
         // LMP3 cars from these team or keyword names map to the Duqueine, even when the name says
         // Ferrari.
-        if (isLmp3 && (name.Contains("Ferrari", Ic) || name.Contains("Duqueine", Ic) || name.Contains("D09", Ic) || name.Contains("Rinaldi", Ic) || name.Contains("WTM", Ic)))
+        if (isLmp3 && (name.Contains("Ferrari", IgnoreCase) || name.Contains("Duqueine", IgnoreCase) || name.Contains("D09", IgnoreCase) || name.Contains("Rinaldi", IgnoreCase) || name.Contains("WTM", IgnoreCase)))
             return "Duqueine D09";
 
         // 2. Genesis
-        if (name.Contains("Genesis", Ic) || name.Contains("GMR-001", Ic) || name.Contains("GMR001", Ic))
+        if (name.Contains("Genesis", IgnoreCase) || name.Contains("GMR-001", IgnoreCase) || name.Contains("GMR001", IgnoreCase))
             return "Genesis GMR-001";
 
         // 3. Aston Martin Vantage
-        if (name.Contains("Aston Martin Vantage", Ic) || name.Contains("AM Vantage", Ic) || name.Contains("AMV", Ic))
+        if (name.Contains("Aston Martin Vantage", IgnoreCase) || name.Contains("AM Vantage", IgnoreCase) || name.Contains("AMV", IgnoreCase))
         {
             if (isGte) return "Aston Martin Vantage AMR";
             if (isGt3) return "Aston Martin Vantage GT3";
             // Valkyrie only counts here together with a Vantage keyword; a Vantage name in any
             // other class falls through to later checks.
-            if (isHypercar && name.Contains("Valkyrie", Ic)) return "Aston Martin Valkyrie AMR-LMH";
+            if (isHypercar && name.Contains("Valkyrie", IgnoreCase)) return "Aston Martin Valkyrie AMR-LMH";
         }
 
         // 3.1 Ferrari / AF Corse or Vista
-        if (name.Contains("AF Corse", Ic) || name.Contains("Vista", Ic))
+        if (name.Contains("AF Corse", IgnoreCase) || name.Contains("Vista", IgnoreCase))
         {
             if (isGt3) return "Ferrari 296 GT3";
             if (isGte) return "Ferrari 488 GTE Evo";
@@ -322,14 +322,14 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
             if (isLmp2) return "ORECA 07 Gibson";
             // With no recognised class, the model number in the name decides, and the default is
             // the hypercar.
-            if (name.Contains("296", Ic)) return "Ferrari 296 GT3";
-            if (name.Contains("488", Ic)) return "Ferrari 488 GTE Evo";
-            if (name.Contains("499", Ic)) return "Ferrari 499P";
+            if (name.Contains("296", IgnoreCase)) return "Ferrari 296 GT3";
+            if (name.Contains("488", IgnoreCase)) return "Ferrari 488 GTE Evo";
+            if (name.Contains("499", IgnoreCase)) return "Ferrari 499P";
             return "Ferrari 499P";
         }
 
         // 3.2 Ferrari / Kessel Racing
-        if (name.Contains("Kessel", Ic))
+        if (name.Contains("Kessel", IgnoreCase))
         {
             if (isGt3) return "Ferrari 296 GT3";
             if (isGte) return "Ferrari 488 GTE Evo";
@@ -337,7 +337,7 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
         }
 
         // 10. Iron Lynx
-        if (name.Contains("Iron Lynx", Ic))
+        if (name.Contains("Iron Lynx", IgnoreCase))
         {
             if (isHypercar) return "Lamborghini SC63";
             if (isGt3) return "Lamborghini Huracan GT3 EVO2";
@@ -347,23 +347,23 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
         }
 
         // Ligier / Racing Spirit of Leman
-        if (name.Contains("Racing Spirit", Ic))
+        if (name.Contains("Racing Spirit", IgnoreCase))
         {
             if (isLmp3) return "Ligier JS P325";
             return "Aston Martin Vantage GT3";
         }
 
         // 11. Iron Dames
-        if (name.Contains("Iron Dames", Ic))
+        if (name.Contains("Iron Dames", IgnoreCase))
         {
             // An explicit make wins over the car-number fallback below.
-            if (name.Contains("Porsche", Ic) || name.Contains("911", Ic))
+            if (name.Contains("Porsche", IgnoreCase) || name.Contains("911", IgnoreCase))
             {
                 if (isGte) return "Porsche 911 RSR-19";
                 return "Porsche 911 GT3 R";
             }
 
-            if (name.Contains("Lamborghini", Ic) || name.Contains("Huracan", Ic))
+            if (name.Contains("Lamborghini", IgnoreCase) || name.Contains("Huracan", IgnoreCase))
                 return "Lamborghini Huracan GT3 EVO2";
 
             // Fallbacks based on car number #85 or #83
@@ -381,7 +381,7 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
         }
 
         // 12. Proton
-        if (name.Contains("Proton", Ic))
+        if (name.Contains("Proton", IgnoreCase))
         {
             if (isHypercar) return "Porsche 963";
             if (isGt3) return "Ford Mustang GT3";
@@ -391,7 +391,7 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
         }
 
         // 13. Aston Heart of Racing / THOR
-        if (name.Contains("Heart of Racing", Ic) || name.Contains("THOR", Ic))
+        if (name.Contains("Heart of Racing", IgnoreCase) || name.Contains("THOR", IgnoreCase))
         {
             if (isHypercar) return "Aston Martin Valkyrie AMR-LMH";
             if (isGt3) return "Aston Martin Vantage GT3";
@@ -400,7 +400,7 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
         }
 
         // TF Sport
-        if (name.Contains("TF Sport", Ic))
+        if (name.Contains("TF Sport", IgnoreCase))
         {
             if (isGt3) return "Chevrolet Corvette Z06 GT3.R";
             if (isGte) return "Aston Martin Vantage AMR";
@@ -412,8 +412,8 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
         {
             // An explicit model keyword decides before the class does. An M4 under WRT stays GT3
             // even in a hypercar class.
-            if (name.Contains("M4", Ic)) return "BMW M4 GT3";
-            if (name.Contains("Hybrid", Ic) || name.Contains("V8", Ic) || name.Contains("BMW M Team", Ic)) return "BMW M Hybrid V8";
+            if (name.Contains("M4", IgnoreCase)) return "BMW M4 GT3";
+            if (name.Contains("Hybrid", IgnoreCase) || name.Contains("V8", IgnoreCase) || name.Contains("BMW M Team", IgnoreCase)) return "BMW M Hybrid V8";
             if (isHypercar) return "BMW M Hybrid V8";
             return "BMW M4 GT3";
         }
@@ -421,8 +421,8 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
         // This runs only when WRT did not match, so WRT entries never reach here.
         if (BmwPattern().IsMatch(name))
         {
-            if (name.Contains("Hybrid", Ic) || name.Contains("M Team", Ic)) return "BMW M Hybrid V8";
-            if (name.Contains("GT3", Ic) || name.Contains("M4", Ic)) return "BMW M4 GT3";
+            if (name.Contains("Hybrid", IgnoreCase) || name.Contains("M Team", IgnoreCase)) return "BMW M Hybrid V8";
+            if (name.Contains("GT3", IgnoreCase) || name.Contains("M4", IgnoreCase)) return "BMW M4 GT3";
             if (isHypercar) return "BMW M Hybrid V8";
             if (isGt3) return "BMW M4 GT3";
             // An unclassified BMW name with no model keyword defaults to the hypercar.
@@ -430,7 +430,7 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
         }
 
         // 16. United Autosports
-        if (name.Contains("United Autosports", Ic))
+        if (name.Contains("United Autosports", IgnoreCase))
         {
             if (isGt3) return "McLaren 720S GT3";
             if (isLmp2) return "ORECA 07 Gibson";
@@ -438,37 +438,37 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
         }
 
         // 17, 18, 19 & 23. DKR Engineering
-        if (name.Contains("DKR", Ic))
+        if (name.Contains("DKR", IgnoreCase))
         {
-            if (name.Contains("Ginetta", Ic) || name.Contains("G61", Ic)) return "Ginetta G61-LT-P325 EVO";
+            if (name.Contains("Ginetta", IgnoreCase) || name.Contains("G61", IgnoreCase)) return "Ginetta G61-LT-P325 EVO";
             if (isLmp3) return "Ginetta G61-LT-P325 EVO";
             if (isLmp2) return "ORECA 07 Gibson";
             // This is a plain substring test, so "#40" or "#45" also match "#4".
-            if (name.Contains("#4", Ic)) return "Ginetta G61-LT-P325 EVO";
+            if (name.Contains("#4", IgnoreCase)) return "Ginetta G61-LT-P325 EVO";
             return "ORECA 07 Gibson";
         }
 
-        if (name.Contains("Vector Sport", Ic))
+        if (name.Contains("Vector Sport", IgnoreCase))
         {
             if (isHypercar) return "Isotta Fraschini Tipo 6";
             return "ORECA 07 Gibson";
         }
 
-        if (name.Contains("Isotta", Ic) || name.Contains("Tipo6", Ic) || name.Contains("Tipo 6", Ic))
+        if (name.Contains("Isotta", IgnoreCase) || name.Contains("Tipo6", IgnoreCase) || name.Contains("Tipo 6", IgnoreCase))
             return "Isotta Fraschini Tipo 6";
 
         // Ginetta standalone
-        if (name.Contains("Ginetta", Ic) || name.Contains("G61", Ic))
+        if (name.Contains("Ginetta", IgnoreCase) || name.Contains("G61", IgnoreCase))
             return "Ginetta G61-LT-P325 EVO";
 
         // Duqueine
-        if (name.Contains("D09", Ic) || (name.Contains("Duqueine", Ic) && isLmp3))
+        if (name.Contains("D09", IgnoreCase) || (name.Contains("Duqueine", IgnoreCase) && isLmp3))
             return "Duqueine D09";
 
         // Special catch-alls (array-driven match)
         foreach (var (teamSubstring, carModel) in _specialMappings)
         {
-            if (name.Contains(teamSubstring, Ic))
+            if (name.Contains(teamSubstring, IgnoreCase))
                 return carModel;
         }
 
@@ -477,7 +477,7 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
         {
             // Matching runs against accent-stripped text, but the returned value is the list
             // entry, so casing and accents come from the list rather than the raw name.
-            if (normalized.Contains(model, Ic))
+            if (normalized.Contains(model, IgnoreCase))
                 return model;
         }
 
@@ -496,18 +496,18 @@ public sealed partial class CarNameNormalizer : ICarNameNormalizer
         // Catch-all customized team cars if no match so far
         if (CustomOrTeamPattern().IsMatch(name))
         {
-            if (name.Contains("McLaren", Ic)) return "McLaren 720S GT3";
-            if (name.Contains("Mercedes", Ic)) return "Mercedes-AMG GT3";
-            if (name.Contains("Ferrari", Ic)) return "Ferrari 296 GT3";
-            if (name.Contains("Porsche", Ic)) return "Porsche 911 GT3 R";
-            if (name.Contains("BMW", Ic)) return "BMW M4 GT3";
-            if (name.Contains("Aston", Ic)) return "Aston Martin Vantage GT3";
-            if (name.Contains("Lamborghini", Ic)) return "Lamborghini Huracan GT3";
-            if (name.Contains("Lexus", Ic)) return "Lexus RC F GT3";
-            if (name.Contains("Ford", Ic)) return "Ford Mustang GT3";
-            if (name.Contains("Chevrolet", Ic) || name.Contains("Corvette", Ic)) return "Chevrolet Corvette Z06 GT3.R";
-            if (name.Contains("Audi", Ic)) return "Audi R8 LMS GT3";
-            if (name.Contains("Nissan", Ic)) return "Nissan GT-R NISMO GT3";
+            if (name.Contains("McLaren", IgnoreCase)) return "McLaren 720S GT3";
+            if (name.Contains("Mercedes", IgnoreCase)) return "Mercedes-AMG GT3";
+            if (name.Contains("Ferrari", IgnoreCase)) return "Ferrari 296 GT3";
+            if (name.Contains("Porsche", IgnoreCase)) return "Porsche 911 GT3 R";
+            if (name.Contains("BMW", IgnoreCase)) return "BMW M4 GT3";
+            if (name.Contains("Aston", IgnoreCase)) return "Aston Martin Vantage GT3";
+            if (name.Contains("Lamborghini", IgnoreCase)) return "Lamborghini Huracan GT3";
+            if (name.Contains("Lexus", IgnoreCase)) return "Lexus RC F GT3";
+            if (name.Contains("Ford", IgnoreCase)) return "Ford Mustang GT3";
+            if (name.Contains("Chevrolet", IgnoreCase) || name.Contains("Corvette", IgnoreCase)) return "Chevrolet Corvette Z06 GT3.R";
+            if (name.Contains("Audi", IgnoreCase)) return "Audi R8 LMS GT3";
+            if (name.Contains("Nissan", IgnoreCase)) return "Nissan GT-R NISMO GT3";
 
             // Safe car code fallback
             if (Porsche911Gt3RCodePattern().IsMatch(name)) return "Porsche 911 GT3 R";
