@@ -9,7 +9,7 @@ public interface ILocalSessionRules
 
     bool? LastReadOk { get; }
 
-    global::System.Threading.Tasks.Task RefreshAsync(global::System.Threading.CancellationToken cancellationToken);
+    Task RefreshAsync(CancellationToken cancellationToken);
 }
 
 public static class LocalSessionRulesRegistry
@@ -20,8 +20,8 @@ public static class LocalSessionRulesRegistry
     /// Case-insensitive match; a null label is never acceptable.
     /// </summary>
     public static bool IsCutRulesAcceptable(string? label)
-        => string.Equals(label, "Default", System.StringComparison.OrdinalIgnoreCase)
-        || string.Equals(label, "Strict", System.StringComparison.OrdinalIgnoreCase);
+        => string.Equals(label, "Default", StringComparison.OrdinalIgnoreCase)
+        || string.Equals(label, "Strict", StringComparison.OrdinalIgnoreCase);
 
     /// <summary>
     /// True only when rules are present and their label is neither Default nor Strict. No rules at

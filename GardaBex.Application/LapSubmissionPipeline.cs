@@ -71,7 +71,7 @@ public sealed class LapSubmissionPipeline
                 lap.IsOnline, lap.ServerName, lap.TrackRaw, lap.LapTimeMs);
             // The payload is built only so the ledger row carries normalized names and times.
             var preview = _builder.Build(lap);
-            await RecordAsync(lap, preview, null, "not_sent_cuts", "local_cut_rules", cancellationToken).ConfigureAwait(false);
+            await RecordAsync(lap, preview, null, LapOutcomes.NotSentCuts, "local_cut_rules", cancellationToken).ConfigureAwait(false);
             return;
         }
 
@@ -85,7 +85,7 @@ public sealed class LapSubmissionPipeline
         var id = await _store.EnqueueAsync(request, lap.CapturedAt, cancellationToken).ConfigureAwait(false);
         // The "pending" ledger row is written before the send, so the outcome updates below have a
         // row to match by clientLapId.
-        await RecordAsync(lap, request, clientLapId, "pending", null, cancellationToken).ConfigureAwait(false);
+        await RecordAsync(lap, request, clientLapId, LapOutcomes.Pending, null, cancellationToken).ConfigureAwait(false);
 
         var (normalizedCar, normalizedClass) = _builder.NormalizeForDisplay(lap);
         _logger.LogInformation(
@@ -107,7 +107,7 @@ public sealed class LapSubmissionPipeline
             case SubmitLapResult.Success or SubmitLapResult.Duplicate:
                 await _store.RemoveAsync(id, cancellationToken).ConfigureAwait(false);
                 await UpdateLedgerAsync(clientLapId,
-                        result is SubmitLapResult.Duplicate ? "duplicate" : "accepted", null, null, 200, cancellationToken)
+                        result is SubmitLapResult.Duplicate ? LapOutcomes.Duplicate : LapOutcomes.Accepted, null, null, 200, cancellationToken)
                     .ConfigureAwait(false);
                 // Only InvalidOperationException from a subscriber is swallowed. Any other
                 // exception leaves ProcessAsync after the cache row has already been removed.
@@ -124,7 +124,7 @@ public sealed class LapSubmissionPipeline
             case SubmitLapResult.ValidationRejected rejected:
                 _logger.LogWarning("Lap id={Id} rejected permanently by server: {Reason}", id, rejected.Reason);
                 await _store.RemoveAsync(id, cancellationToken).ConfigureAwait(false); // non-retryable error → do not cache
-                await UpdateLedgerAsync(clientLapId, "rejected", rejected.Code, rejected.Reason, rejected.HttpStatus, cancellationToken)
+                await UpdateLedgerAsync(clientLapId, LapOutcomes.Rejected, rejected.Code, rejected.Reason, rejected.HttpStatus, cancellationToken)
                     .ConfigureAwait(false);
                 RaiseNotAccepted(this, new LapNotAcceptedInfo(
                     request.LapTimeMs, request.TrackName, rejected.Code, rejected.Reason, Abandoned: false));
@@ -134,7 +134,7 @@ public sealed class LapSubmissionPipeline
             // RetryBackgroundService can abandon it, after MaxAttempts failures in total.
             case SubmitLapResult.TransientFailure failure:
                 await _store.MarkFailureAsync(id, failure.Reason, cancellationToken).ConfigureAwait(false);
-                await UpdateLedgerAsync(clientLapId, "pending", null, failure.Reason, failure.HttpStatus, cancellationToken)
+                await UpdateLedgerAsync(clientLapId, LapOutcomes.Pending, null, failure.Reason, failure.HttpStatus, cancellationToken)
                     .ConfigureAwait(false);
                 // stays in the cache → RetryBackgroundService will pick it up; no overlay event yet
                 break;
@@ -159,7 +159,7 @@ public sealed class LapSubmissionPipeline
         if (_ledger is null)
             return;
         // "no_time" discards go to the ledger only, with no log line.
-        if (discard.Kind != "no_time")
+        if (discard.Kind != LapOutcomes.NoTime)
             _logger.LogWarning(
                 "Tour compté par le jeu mais non envoyé ({Kind}) : track={Track}, lapMs={LapMs}, totalLaps={TotalLaps}.",
                 discard.Kind, discard.TrackRaw, discard.ObservedLapMs, discard.TotalLaps);
@@ -174,7 +174,7 @@ public sealed class LapSubmissionPipeline
             ServerName = discard.ServerName,
             LapTimeMs = Math.Max(0, discard.ObservedLapMs),
             Outcome = discard.Kind,
-            CutRulesLabel = LocalSessionRulesRegistry.Current?.CutRules is { } rules ? rules.Item2 : null,
+            CutRulesLabel = LocalSessionRulesRegistry.Current?.CutRules is { } rules ? rules.Label : null,
             LocalApiOk = LocalSessionRulesRegistry.Current?.LastReadOk,
         }, cancellationToken).ConfigureAwait(false);
     }

@@ -103,7 +103,7 @@ public sealed class RetryBackgroundService : BackgroundService
                     await _store.RemoveAsync(pending.Id, cancellationToken).ConfigureAwait(false);
                     _logger.LogInformation("Pending lap id={Id} resolved.", pending.Id);
                     await UpdateLedgerAsync(pending,
-                            result is SubmitLapResult.Duplicate ? "duplicate" : "accepted",
+                            result is SubmitLapResult.Duplicate ? LapOutcomes.Duplicate : LapOutcomes.Accepted,
                             null, null, 200, cancellationToken)
                         .ConfigureAwait(false);
                     break;
@@ -112,7 +112,7 @@ public sealed class RetryBackgroundService : BackgroundService
                     _logger.LogWarning("Pending lap id={Id} rejected permanently on retry: {Reason}",
                         pending.Id, rejected.Reason);
                     await _store.RemoveAsync(pending.Id, cancellationToken).ConfigureAwait(false);
-                    await UpdateLedgerAsync(pending, "rejected", rejected.Code, rejected.Reason, rejected.HttpStatus, cancellationToken)
+                    await UpdateLedgerAsync(pending, LapOutcomes.Rejected, rejected.Code, rejected.Reason, rejected.HttpStatus, cancellationToken)
                         .ConfigureAwait(false);
                     LapSubmissionPipeline.RaiseNotAccepted(this, new LapNotAcceptedInfo(
                         pending.Payload.LapTimeMs, pending.Payload.TrackName, rejected.Code, rejected.Reason, Abandoned: false));
@@ -125,7 +125,7 @@ public sealed class RetryBackgroundService : BackgroundService
                         _logger.LogError("Pending lap id={Id} discarded after {Attempts} failed attempts: {Reason}",
                             pending.Id, pending.AttemptCount + 1, failure.Reason);
                         await _store.RemoveAsync(pending.Id, cancellationToken).ConfigureAwait(false);
-                        await UpdateLedgerAsync(pending, "abandoned", null, failure.Reason, failure.HttpStatus, cancellationToken)
+                        await UpdateLedgerAsync(pending, LapOutcomes.Abandoned, null, failure.Reason, failure.HttpStatus, cancellationToken)
                             .ConfigureAwait(false);
                         LapSubmissionPipeline.RaiseNotAccepted(this, new LapNotAcceptedInfo(
                             pending.Payload.LapTimeMs, pending.Payload.TrackName, null, failure.Reason, Abandoned: true));
@@ -133,7 +133,7 @@ public sealed class RetryBackgroundService : BackgroundService
                     else
                     {
                         await _store.MarkFailureAsync(pending.Id, failure.Reason, cancellationToken).ConfigureAwait(false);
-                        await UpdateLedgerAsync(pending, "pending", null, failure.Reason, failure.HttpStatus, cancellationToken)
+                        await UpdateLedgerAsync(pending, LapOutcomes.Pending, null, failure.Reason, failure.HttpStatus, cancellationToken)
                             .ConfigureAwait(false);
                     }
 
@@ -146,8 +146,6 @@ public sealed class RetryBackgroundService : BackgroundService
                     break;
             }
         }
-
-        _ = _clock;
     }
 
     /// <summary>Mirrors a retry outcome into the ledger, matching rows via the client id.</summary>
