@@ -165,7 +165,7 @@ public sealed class LapDetector : ILapDetector
         IsOnline = !string.IsNullOrEmpty(snapshot.ServerName),
         SessionType = snapshot.SessionType,
         ServerName = snapshot.ServerName,
-        RacePosition = (int)snapshot.PlayerPlace,
+        RacePosition = snapshot.PlayerPlace,
         InPit = snapshot.PlayerInPits,
         // Stint context.
         FuelLiters = snapshot.PlayerFuelLiters,

@@ -140,15 +140,15 @@ public sealed partial class SharedMemoryReader : ISharedMemoryReader, IDisposabl
                     break;
                 }
 
-                var driverId = ReadFixedString(basePtr + offset + 32, 64);
-                // The first slot with an empty driver id ends the scan, and no later slot is
+                var vehicleName = ReadFixedString(basePtr + offset + 32, 64);
+                // The first slot with an empty vehicle name ends the scan, and no later slot is
                 // examined.
-                if (string.IsNullOrEmpty(driverId))
+                if (string.IsNullOrEmpty(vehicleName))
                 {
                     break;
                 }
 
-                if (!string.Equals(driverId, playerEntry, StringComparison.Ordinal))
+                if (!string.Equals(vehicleName, playerEntry, StringComparison.Ordinal))
                 {
                     continue;
                 }
@@ -367,8 +367,8 @@ public sealed partial class SharedMemoryReader : ISharedMemoryReader, IDisposabl
                         break;
                     }
 
-                    var driverId = ReadFixedString(basePtr + offset + 32, 64);
-                    if (string.IsNullOrEmpty(driverId))
+                    var vehicleName = ReadFixedString(basePtr + offset + 32, 64);
+                    if (string.IsNullOrEmpty(vehicleName))
                     {
                         break;
                     }
@@ -376,15 +376,15 @@ public sealed partial class SharedMemoryReader : ISharedMemoryReader, IDisposabl
                     var carModel = ReadPrintableString(basePtr + offset + 796, 40);
                     if (!string.IsNullOrEmpty(carModel))
                     {
-                        // If two slots share a driver id, the later slot overwrites the earlier
+                        // If two slots share a vehicle name, the later slot overwrites the earlier
                         // one in both dictionaries.
-                        models[driverId] = carModel;
+                        models[vehicleName] = carModel;
                     }
 
                     // mSpeedLimiter is a raw rF2 byte flag (0 = off, non-zero =
                     // engaged); normalised to a bool here.
                     var speedLimiterRaw = basePtr[offset + 604];
-                    limiters[driverId] = speedLimiterRaw != 0;
+                    limiters[vehicleName] = speedLimiterRaw != 0;
                 }
 
                 for (var p = 0; p < positions.Count; p++)
@@ -393,8 +393,8 @@ public sealed partial class SharedMemoryReader : ISharedMemoryReader, IDisposabl
                     var matched = false;
                     var model = pos.CarModel;
                     var limiterOn = pos.SpeedLimiterOn;
-                    // The scoring VehicleName is matched ordinally against the telemetry driver
-                    // id. A position with no match in either dictionary is left untouched, and a
+                    // The scoring VehicleName is matched ordinally against the telemetry vehicle
+                    // name. A position with no match in either dictionary is left untouched, and a
                     // match in only one of them keeps the other field's existing value.
                     if (models.TryGetValue(pos.VehicleName, out var m))
                     {
@@ -444,7 +444,7 @@ public sealed partial class SharedMemoryReader : ISharedMemoryReader, IDisposabl
             for (var v = 0; v < vehicleCount; v++)
             {
                 var vehiclePtr = basePtr + 560 + v * 584;
-                var driverId = ReadFixedString(vehiclePtr + 4, 32);
+                var driverName = ReadFixedString(vehiclePtr + 4, 32);
                 var vehicleName = ReadFixedString(vehiclePtr + 36, 64);
                 var vehicleClass = ReadFixedString(vehiclePtr + 200, 32);
                 var totalLaps = MemoryMarshal.Read<short>(new ReadOnlySpan<byte>(vehiclePtr + 100, 2));
@@ -467,7 +467,7 @@ public sealed partial class SharedMemoryReader : ISharedMemoryReader, IDisposabl
                 positions.Add(new VehiclePosition
                 {
                     CarId = v + 1,
-                    DriverName = driverId,
+                    DriverName = driverName,
                     VehicleName = vehicleName,
                     VehicleClass = vehicleClass,
                     X = x,
