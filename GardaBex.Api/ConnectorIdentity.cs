@@ -55,15 +55,15 @@ public static class ConnectorIdentity
         // InformationalVersion peut porter un suffixe « +… » (métadonnées de
         // build) ; on ne garde que la partie avant. À défaut, on retombe sur
         // la version de l'assemblage en trois composants.
-        string? s = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()
+        string? informationalVersion = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()
             ?.InformationalVersion;
 
-        if (!string.IsNullOrWhiteSpace(s))
+        if (!string.IsNullOrWhiteSpace(informationalVersion))
         {
             // Example: "2.1.0-beta+abc123" gives "2.1.0-beta"; an input that starts with "+"
             // leaves an empty core and falls back to the assembly version.
-            int p = s.IndexOf('+', StringComparison.Ordinal);
-            string core = p >= 0 ? s[..p] : s;
+            int plusIndex = informationalVersion.IndexOf('+', StringComparison.Ordinal);
+            string core = plusIndex >= 0 ? informationalVersion[..plusIndex] : informationalVersion;
             if (core.Length > 0) return core.Trim();
         }
 

@@ -8,7 +8,7 @@ namespace GardaBex.Api;
 
 /// <summary>
 /// HTTP implementation of <see cref="IDorrovikApiClient"/> — talks to the site's
-/// PHP API (v1/submit_lap.php). Typed <see cref="HttpClient"/> so MSRC-018
+/// PHP API (v1/submit_lap.php). Typed <see cref="HttpClient"/> so the DI registration
 /// can layer Polly resilience (retry/circuit breaker/timeout) on top.
 /// </summary>
 public sealed class DorrovikApiClient : IDorrovikApiClient
@@ -65,7 +65,7 @@ public sealed class DorrovikApiClient : IDorrovikApiClient
     public static Uri? LedgerEndpointOverride { get; set; }
 
     /// <summary>
-    /// Typed <see cref="HttpClient"/> ctor (MSRC-018): BaseAddress, timeout,
+    /// Typed <see cref="HttpClient"/> ctor: BaseAddress, timeout,
     /// User-Agent and the resilience pipeline are wired by the factory at DI
     /// registration (see <c>ServiceCollectionExtensions</c>). The API key is in
     /// a request header (<see cref="ApiKeyHandler"/>), never the URL or body.
@@ -284,7 +284,7 @@ public sealed class DorrovikApiClient : IDorrovikApiClient
     }
 
     /// <summary>
-    /// MSRC-100: reads the ledger's structured reject code off the response's
+    /// Reads the ledger's structured reject code off the response's
     /// <c>rejected</c> field. A string is the code itself (trimmed; empty or
     /// whitespace gives null). An older encoding sent a bare <c>true</c>: its
     /// error message is mapped to the matching code (sector / lap-length /
@@ -355,7 +355,7 @@ public sealed class DorrovikApiClient : IDorrovikApiClient
                 return LedgerSendResult.EndpointMissing;
             }
 
-            // MSRC-100: a 400/413 is the server permanently refusing THIS packet
+            // A 400/413 is the server permanently refusing THIS packet
             // over its own content — NOT a retryable transport failure; retrying
             // the same packet yields the same answer forever. Distinct from
             // Failed, which means transport/other failures (retryable).

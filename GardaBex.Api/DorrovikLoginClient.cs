@@ -57,14 +57,13 @@ public sealed class DorrovikLoginClient : IDorrovikLoginClient
             if (response.StatusCode == System.Net.HttpStatusCode.Forbidden)
             {
                 // A 403 with a missing or unrecognised status falls back to BadCredentials.
-                LoginResult forbidden = parsed?.Status switch
+                return parsed?.Status switch
                 {
                     "pending" => new LoginResult.AccountPending(),
                     "rejected" => new LoginResult.AccountRejected(),
                     "suspended" => new LoginResult.AccountSuspended(parsed.Error),
                     _ => new LoginResult.BadCredentials()
                 };
-                return forbidden;
             }
 
             // This is the same transient set as in DorrovikApiClient: 408, 429 and 5xx.

@@ -5,7 +5,7 @@ namespace GardaBex.Api;
 
 /// <summary>
 /// DI registration for the monitor-api client — wires the shared base URL +
-/// API key, the typed HttpClient and the Polly resilience pipeline (MSRC-018).
+/// API key, the typed HttpClient and the Polly resilience pipeline.
 /// </summary>
 public static class ServiceCollectionExtensions
 {
@@ -24,7 +24,7 @@ public static class ServiceCollectionExtensions
         options.Validate();
         services.AddSingleton(options);
 
-        // The API key travels in a request header (MSRC-018 spec), never the
+        // The API key travels in a request header, never the
         // URL or body — registered BEFORE the resilience pipeline so every
         // retry/breaker attempt carries the header.
         services.AddTransient<ApiKeyHandler>();
