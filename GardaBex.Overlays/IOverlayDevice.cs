@@ -1,5 +1,3 @@
-using GardaBex.Overlays;
-
 namespace GardaBex.Overlays;
 
 /// <summary>

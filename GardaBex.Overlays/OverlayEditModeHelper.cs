@@ -48,7 +48,7 @@ public static class OverlayEditModeHelper
     {
         Name = FilmName,
         Background = new SolidColorBrush(FilmColor),
-        BorderBrush = new SolidColorBrush(Color.FromRgb(0xFF, 0x1D, 0x43)),
+        BorderBrush = new SolidColorBrush(OverlayTheme.DorrovikRed),
         BorderThickness = new Thickness(2),
         Cursor = Cursors.SizeAll,
         Child = new TextBlock

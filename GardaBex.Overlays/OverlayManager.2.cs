@@ -19,7 +19,7 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
     private IVrMirrorRegistry? _vrRegistry;
 
     /// <summary>
-    /// Resolver for the per-overlay VR placement (plan-57 §2.7 wiring).
+    /// Resolver for the per-overlay VR placement.
     /// The Desktop process installs it after publishing the shell config.
     /// Null ⇒ falls back to the RACE_CONTROL defaults, which mirror the VR
     /// shell's compile-time placement.
@@ -34,7 +34,7 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
     private RaceControlOverlay? _raceControl;
     private RaceRadioOverlay? _raceRadio;
 
-    // VR mirror placements fetched from the backend (plan-57 §2.7); the
+    // VR mirror placements fetched from the backend; the
     // resolver lives in Desktop (IOverlayVrConfigService). Safety fallbacks
     // mirror the VR shell's compile-time previous placement so the overlay is
     // still usable if no resolver is wired (desktop-only fallback).
@@ -127,7 +127,7 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
 
     /// <summary>
     /// Délégué au web VR : pré-enregistrement d'un vocal DC uploadé desktop
-    /// (item 3g). Tuple = (MessageId, DurationMs, ProofUrl).
+    /// Tuple = (MessageId, DurationMs, ProofUrl).
     /// </summary>
     public event EventHandler<(int MessageId, int DurationMs, string ProofUrl)>? DcVoice;
 
@@ -366,7 +366,7 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
 
     public void UpdateRaceControl(RaceControlStatus status)
     {
-        // S6.3 — RACE CONTROL is now a WebView2 to the official web overlay, which
+        // RACE CONTROL is now a WebView2 to the official web overlay, which
         // fetches HasActivePenalty/ActiveFlag/ReplayStatus on its own. The 2Hz push
         // from VrOverlayContextMonitor is therefore a no-op here; we keep the method
         // for API stability (mock, test helpers).

@@ -15,7 +15,7 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
 {
     private readonly ILogger<OverlayManager> _logger;
     private readonly OverlaySettings _settings;
-    private readonly System.Uri? _apiBase;
+    private readonly Uri? _apiBase;
     private readonly string? _apiKey;
     private IVrMirrorRegistry? _vrRegistry;
     private Func<string, VrMirrorPlacement>? _vrPlacementProvider;
@@ -77,7 +77,7 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
         }
     }
 
-    public OverlayManager(OverlaySettings settings, ILogger<OverlayManager> logger, System.Uri? apiBase, string? apiKey)
+    public OverlayManager(OverlaySettings settings, ILogger<OverlayManager> logger, Uri? apiBase, string? apiKey)
     {
         ArgumentNullException.ThrowIfNull(settings);
         _settings = settings;
@@ -100,10 +100,10 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
     public event EventHandler<int>? DcPromptShown;
 
     /// <summary>
-    /// Voice event relayed from the radio overlay: message id, remaining
-    /// seconds and message body.
+    /// Voice event relayed from the radio overlay: message id, recording
+    /// duration in milliseconds and base64 audio.
     /// </summary>
-    public event EventHandler<(int MessageId, int RemainingSec, string Body)>? DcVoice;
+    public event EventHandler<(int MessageId, int DurationMs, string AudioBase64)>? DcVoice;
 
     public OverlaySettings Settings => _settings;
 
@@ -480,10 +480,8 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
         // through StopTestSequence.
         _testRcDone = _raceControl is null; _testRrDone = _raceRadio is null;
         var rc = _raceControl; var rr = _raceRadio;
-        var rcUrl = TestQuery;
-        var rrUrl = TestQuery;
-        rc?.Dispatcher.BeginInvoke(() => rc.NavigateToTest(rcUrl, initialFallback: false));
-        rr?.Dispatcher.BeginInvoke(() => rr.NavigateToTest(rrUrl, initialFallback: false));
+        rc?.Dispatcher.BeginInvoke(() => rc.NavigateToTest(TestQuery, initialFallback: false));
+        rr?.Dispatcher.BeginInvoke(() => rr.NavigateToTest(TestQuery, initialFallback: false));
         _logger.LogInformation("Séquence de test des overlays lancée (RC ouvert par le test : {Rc}, Radio : {Rr}, en boucle : {Loop}).",
             _testOpenedRc, _testOpenedRr, loop);
         // With neither page to wait for, the run ends here as it would after both pages.
@@ -500,13 +498,13 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
             // Loop mode: restart the test feed on this overlay until stopped.
             if (isRaceControl)
             {
-                var rc = _raceControl; var url = TestQuery;
-                rc?.Dispatcher.BeginInvoke(() => rc.NavigateToTest(url, initialFallback: false));
+                var rc = _raceControl;
+                rc?.Dispatcher.BeginInvoke(() => rc.NavigateToTest(TestQuery, initialFallback: false));
             }
             else
             {
-                var rr = _raceRadio; var url = TestQuery;
-                rr?.Dispatcher.BeginInvoke(() => rr.NavigateToTest(url, initialFallback: false));
+                var rr = _raceRadio;
+                rr?.Dispatcher.BeginInvoke(() => rr.NavigateToTest(TestQuery, initialFallback: false));
             }
             return;
         }

@@ -14,6 +14,6 @@ public sealed class OverlayPlacement
     public string BackgroundColor { get; set; } = "#1A1A1E";
     public int Width { get; set; } = 200;
     public int Height { get; set; } = 40;
-    /// <summary>Integrated audio gain (RACE RADIO) — 0.0 silent … 1.0 max. MVP default 1.0.</summary>
+    /// <summary>Integrated audio gain (RACE RADIO) — 0.0 silent … 1.0 max. Default 1.0.</summary>
     public double Volume { get; set; } = 1.0;
 }

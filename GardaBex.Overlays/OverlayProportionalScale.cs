@@ -38,7 +38,7 @@ public static class OverlayProportionalScale
         ArgumentNullException.ThrowIfNull(window);
         // Window.Tag doubles as the attach marker, so any other code that writes Tag makes a
         // second Attach wire up a second pair of handlers.
-        if (window.Tag is ScaleState existing)
+        if (window.Tag is ScaleState)
         {
             return; // already attached
         }

@@ -32,7 +32,7 @@ public partial class BestTimesOverlay : Window
         {
             // The fallback color matches the XAML default brush, so a missing or bad hex looks the
             // same as having no setting.
-            BackgroundBrush.Color = TryParseHex(placement.BackgroundColor, Color.FromRgb(0x1A, 0x1A, 0x1E));
+            BackgroundBrush.Color = TryParseHex(placement.BackgroundColor, OverlayTheme.DorrovikDark);
             BackgroundBrush.Opacity = Math.Clamp(placement.Opacity, 0.0, 1.0);
         }
     }

@@ -32,7 +32,7 @@ public partial class CareerOverlay : Window
         if (BackgroundBrush is not null)
         {
             // A missing or unparsable colour falls back to the same dark grey the XAML declares.
-            BackgroundBrush.Color  = TryParseHex(placement.BackgroundColor, Color.FromRgb(26, 26, 30));
+            BackgroundBrush.Color  = TryParseHex(placement.BackgroundColor, OverlayTheme.DorrovikDark);
             // Values outside 0 to 1 are clamped, so 1.4 becomes fully opaque and -0.2 fully
             // transparent.
             BackgroundBrush.Opacity = Math.Clamp(placement.Opacity, 0.0, 1.0);
@@ -62,7 +62,7 @@ public partial class CareerOverlay : Window
         CategoryText.Text = string.IsNullOrWhiteSpace(category) ? "—" : category.ToUpperInvariant();
         // The category colour is taken from the raw category, even when the text shows the
         // placeholder.
-        CategoryText.Foreground = new System.Windows.Media.SolidColorBrush(
+        CategoryText.Foreground = new SolidColorBrush(
             OverlayTheme.GetCategoryColor(category));
     }
 
@@ -107,7 +107,7 @@ public partial class CareerOverlay : Window
         {
             Text = entry.CarName ?? string.Empty,
             Foreground = new SolidColorBrush(OverlayTheme.DorrovikWhite),
-            FontFamily = new System.Windows.Media.FontFamily("Segoe UI"),
+            FontFamily = new FontFamily("Segoe UI"),
             FontSize = 12,
             TextTrimming = TextTrimming.CharacterEllipsis,
             VerticalAlignment = VerticalAlignment.Center,
@@ -120,7 +120,7 @@ public partial class CareerOverlay : Window
         {
             Text = entry.LapTime ?? "—",
             Foreground = new SolidColorBrush(OverlayTheme.DorrovikWhite),
-            FontFamily = new System.Windows.Media.FontFamily("Consolas"),
+            FontFamily = new FontFamily("Consolas"),
             FontSize = 13,
             FontWeight = FontWeights.Bold,
             VerticalAlignment = VerticalAlignment.Center

@@ -9,7 +9,7 @@ namespace GardaBex.Overlays.Windows;
 public partial class ConnectionOverlay : Window
 {
     private static readonly Color ColorConnected    = Color.FromRgb(34,  197, 94);
-    private static readonly Color ColorDisconnected = Color.FromRgb(255, 29,  67);
+    private static readonly Color ColorDisconnected = OverlayTheme.DorrovikRed;
 
     /// <summary>
     /// One shared client for all instances, with a 5-second limit so a slow logo host cannot hang a

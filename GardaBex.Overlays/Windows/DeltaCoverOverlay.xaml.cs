@@ -28,7 +28,7 @@ public partial class DeltaCoverOverlay : Window
 
         if (BackgroundBrush is not null)
         {
-            BackgroundBrush.Color   = TryParseHex(placement.BackgroundColor, Color.FromRgb(26, 26, 30));
+            BackgroundBrush.Color   = TryParseHex(placement.BackgroundColor, OverlayTheme.DorrovikDark);
             BackgroundBrush.Opacity = Math.Clamp(placement.Opacity, 0.0, 1.0);
         }
     }
@@ -45,7 +45,7 @@ public partial class DeltaCoverOverlay : Window
     public void UpdateBackgroundColor(string? hex)
     {
         if (BackgroundBrush is not null)
-            BackgroundBrush.Color = TryParseHex(hex, Color.FromRgb(26, 26, 30));
+            BackgroundBrush.Color = TryParseHex(hex, OverlayTheme.DorrovikDark);
     }
 
     private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

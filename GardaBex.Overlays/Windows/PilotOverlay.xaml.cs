@@ -31,7 +31,7 @@ public partial class PilotOverlay : Window
 
         if (BackgroundBrush is not null)
         {
-            BackgroundBrush.Color   = TryParseHex(placement.BackgroundColor, Color.FromRgb(26, 26, 30));
+            BackgroundBrush.Color   = TryParseHex(placement.BackgroundColor, OverlayTheme.DorrovikDark);
             BackgroundBrush.Opacity = Math.Clamp(placement.Opacity, 0.0, 1.0);
         }
     }

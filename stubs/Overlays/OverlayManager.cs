@@ -34,7 +34,7 @@ public sealed class OverlayManager : IOverlayManager, IDisposable
     public event EventHandler? SettingsChanged;
     public event EventHandler? RaceEnded;
     public event EventHandler<int>? DcPromptShown;
-    public event EventHandler<(int MessageId, int RemainingSec, string Body)>? DcVoice;
+    public event EventHandler<(int MessageId, int DurationMs, string AudioBase64)>? DcVoice;
     public event EventHandler? TestSequenceEnded;
 
     public const string TestQuery = "test=1";
