@@ -17,7 +17,7 @@ internal sealed class DeepDiagnosticForm : Form
     private LmuInstallDetector.DiagnosticResult _install;
     private DeepDiagnostic.Result _deep;
     private bool _gameRunning;
-    private bool _mmf;
+    private bool _mmfPresent;
     private DeepDiagnostic.Verdict _verdict;
 
     private readonly Panel _rows;
@@ -29,7 +29,7 @@ internal sealed class DeepDiagnosticForm : Form
         _install = install;
         _deep = deep;
         _gameRunning = gameRunning;
-        _mmf = mmfPresent;
+        _mmfPresent = mmfPresent;
 
         Text = "GardaBex — " + Lang.Get("deepdiag_title");
         ClientSize = new Size(640, 690);
@@ -135,18 +135,18 @@ internal sealed class DeepDiagnosticForm : Form
                 ? Lang.Get("deepdiag_row_samedir_ok")
                 : Lang.Get("deepdiag_row_samedir_bad", d.RunningExeDir, d.LmuPath));
         if (_gameRunning)
-            Row(d.PluginModuleLoaded || _mmf ? true : d.ModulesInspected > 0 ? false : null, Lang.Get("deepdiag_row_mods"),
+            Row(d.PluginModuleLoaded || _mmfPresent ? true : d.ModulesInspected > 0 ? false : null, Lang.Get("deepdiag_row_mods"),
                 d.PluginModuleLoaded ? LmuInstallDetector.PluginDllName
-                : _mmf ? Lang.Get("deepdiag_row_mods_via_mmf")
+                : _mmfPresent ? Lang.Get("deepdiag_row_mods_via_mmf")
                 : d.ModulesInspected > 0 ? Lang.Get("deepdiag_row_mods_none", d.ModulesInspected)
                 : Lang.Get("deepdiag_row_mods_unknown"));
-        Row(_mmf, Lang.Get("deepdiag_row_mmf"), Lang.Get(_mmf ? "deepdiag_row_mmf_ok" : "deepdiag_row_mmf_no"));
+        Row(_mmfPresent, Lang.Get("deepdiag_row_mmf"), Lang.Get(_mmfPresent ? "deepdiag_row_mmf_ok" : "deepdiag_row_mmf_no"));
         if (d.Duplicates.Count > 0)
             Row(false, Lang.Get("deepdiag_row_dupes"), string.Join(", ", d.Duplicates.Select(Path.GetFileName)));
         Row(d.VcRuntimePresent, Lang.Get("deepdiag_row_vcrt"),
             Lang.Get(d.VcRuntimePresent ? "deepdiag_row_vcrt_ok" : "deepdiag_row_vcrt_missing"));
 
-        _verdict = DeepDiagnostic.Decide(_install, d, _gameRunning, _mmf);
+        _verdict = DeepDiagnostic.Decide(_install, d, _gameRunning, _mmfPresent);
         (_verdictLabel.Text, var action) = _verdict switch
         {
             DeepDiagnostic.Verdict.AllGood => (Lang.Get("deepdiag_verdict_allgood"), null),
@@ -251,7 +251,7 @@ internal sealed class DeepDiagnosticForm : Form
         _install = LmuInstallDetector.RunDiagnostic();
         _deep = DeepDiagnostic.Run(_install.LmuPath);
         _gameRunning = _deep.GameRunning || DiagnosticReportBuilder.IsLmuProcessRunning();
-        _mmf = DiagnosticReportBuilder.MmfExists("$rFactor2SMMP_Scoring$");
+        _mmfPresent = DiagnosticReportBuilder.MmfExists("$rFactor2SMMP_Scoring$");
         Render();
     }
 }

@@ -30,7 +30,7 @@ internal static class DiagnosticReportBuilder
         // Without a detected install there is no plugin file to read, so the raw text stays empty.
         if (install.LmuPath is not null)
         {
-            const long MaxJsonCapacity = 16 * 1024;
+            const int MaxJsonCapacity = 16 * 1024;
 
             string jsonPath = Path.Combine(
                 install.LmuPath, "UserData", "player", "CustomPluginVariables.JSON");
@@ -42,7 +42,7 @@ internal static class DiagnosticReportBuilder
                     // The cap counts UTF-16 chars, not bytes: a 20,000-char file keeps its first
                     // 16,384 chars plus the marker.
                     pluginJsonRaw = content.Length > MaxJsonCapacity
-                        ? content[..((int)MaxJsonCapacity)] + "…[truncated]"
+                        ? content[..MaxJsonCapacity] + "…[truncated]"
                         : content;
                 }
             }

@@ -38,7 +38,7 @@ internal static class DorrovikPopup
         int wrappedEstimate = message.Length / 60;
         // Row estimate is newline count plus one extra row per 60 chars, clamped to 1..8. Example:
         // a 130-char message with one break gives 2 + 2 = 4 rows.
-        int wantRows = System.Math.Min(8, System.Math.Max(1, newlines + wrappedEstimate));
+        int wantRows = Math.Min(8, Math.Max(1, newlines + wrappedEstimate));
 
         // Base height = accent stripe + title + content, plus a band for the button.
         int contentH = 108 + (wantRows * 22);
@@ -50,7 +50,7 @@ internal static class DorrovikPopup
         var form = new Form
         {
             Text = title,
-            ClientSize = new System.Drawing.Size(440, totalH),
+            ClientSize = new Size(440, totalH),
             FormBorderStyle = FormBorderStyle.FixedDialog,
             StartPosition = FormStartPosition.CenterParent,
             MinimizeBox = false,
@@ -64,8 +64,8 @@ internal static class DorrovikPopup
         // Accent stripe on top, color by kind (Accent / Warning / Error).
         var accent = new Guna2Panel
         {
-            Location = new System.Drawing.Point(0, 0),
-            Size = new System.Drawing.Size(form.ClientSize.Width, 3),
+            Location = new Point(0, 0),
+            Size = new Size(form.ClientSize.Width, 3),
             FillColor = AccentFor(kind),
             Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right,
         };
@@ -75,13 +75,13 @@ internal static class DorrovikPopup
         var lblTitle = new Label
         {
             Text = title,
-            Font = new System.Drawing.Font("Segoe UI", 11f, System.Drawing.FontStyle.Bold),
+            Font = new Font("Segoe UI", 11f, FontStyle.Bold),
             ForeColor = DorrovikTheme.TextPrimary,
             BackColor = DorrovikTheme.Background,
             AutoSize = false,
-            TextAlign = System.Drawing.ContentAlignment.MiddleLeft,
-            Location = new System.Drawing.Point(20, 16),
-            Size = new System.Drawing.Size(form.ClientSize.Width - 40, 24),
+            TextAlign = ContentAlignment.MiddleLeft,
+            Location = new Point(20, 16),
+            Size = new Size(form.ClientSize.Width - 40, 24),
         };
         form.Controls.Add(lblTitle);
 
@@ -90,13 +90,13 @@ internal static class DorrovikPopup
         var lblMessage = new Label
         {
             Text = message,
-            Font = new System.Drawing.Font("Segoe UI", 9.5f),
+            Font = new Font("Segoe UI", 9.5f),
             ForeColor = DorrovikTheme.TextMuted,
             BackColor = DorrovikTheme.Background,
             AutoSize = false,
-            TextAlign = System.Drawing.ContentAlignment.TopLeft,
-            Location = new System.Drawing.Point(20, 50),
-            Size = new System.Drawing.Size(form.ClientSize.Width - 40, totalH - 110),
+            TextAlign = ContentAlignment.TopLeft,
+            Location = new Point(20, 50),
+            Size = new Size(form.ClientSize.Width - 40, totalH - 110),
         };
         // Message height is totalH - 110, starting at y=50, so it ends 60px above the bottom and
         // never overlaps the button band.
@@ -106,16 +106,16 @@ internal static class DorrovikPopup
         var btnOk = new Guna2Button
         {
             Text = "OK",
-            Size = new System.Drawing.Size(110, 36),
-            Location = new System.Drawing.Point(form.ClientSize.Width - 130, totalH - 50),
+            Size = new Size(110, 36),
+            Location = new Point(form.ClientSize.Width - 130, totalH - 50),
             FillColor = AccentFor(kind),
-            ForeColor = System.Drawing.Color.White,
+            ForeColor = Color.White,
             BorderRadius = 8,
-            Font = new System.Drawing.Font("Segoe UI", 9f, System.Drawing.FontStyle.Bold),
+            Font = new Font("Segoe UI", 9f, FontStyle.Bold),
             Cursor = Cursors.Hand,
         };
         btnOk.HoverState.FillColor = HoverFor(kind);
-        btnOk.HoverState.ForeColor = System.Drawing.Color.White;
+        btnOk.HoverState.ForeColor = Color.White;
         btnOk.Click += (_, _) =>
         {
             // Setting DialogResult on a modal form already closes it; Close is kept so the click
@@ -135,7 +135,7 @@ internal static class DorrovikPopup
     /// <summary>
     /// Any kind not matched, including Info, uses the app Accent.
     /// </summary>
-    private static System.Drawing.Color AccentFor(Kind k) => k switch
+    private static Color AccentFor(Kind k) => k switch
     {
         Kind.Warning => DorrovikTheme.Warning,
         Kind.Error => DorrovikTheme.Error,
@@ -145,12 +145,12 @@ internal static class DorrovikPopup
     /// <summary>
     /// Must list the same kinds as AccentFor; an unlisted kind falls to the Accent hover shade.
     /// </summary>
-    private static System.Drawing.Color HoverFor(Kind k) => k switch
+    private static Color HoverFor(Kind k) => k switch
     {
         // Slightly deeper shades for the hover state — same family as the
         // accent so the button still reads as the same kind.
-        Kind.Warning => System.Drawing.Color.FromArgb(217, 138, 9),
-        Kind.Error => System.Drawing.Color.FromArgb(217, 49, 49),
-        _ => System.Drawing.Color.FromArgb(220, 25, 58),
+        Kind.Warning => Color.FromArgb(217, 138, 9),
+        Kind.Error => Color.FromArgb(217, 49, 49),
+        _ => Color.FromArgb(220, 25, 58),
     };
 }

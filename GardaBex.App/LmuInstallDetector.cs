@@ -49,10 +49,10 @@ internal static class LmuInstallDetector
                     continue;
                 }
 
-                var lines = File.ReadAllText(vdf);
+                var vdfText = File.ReadAllText(vdf);
                 // Only the quoted value of each "path" key is captured. The rest of the vdf
                 // structure is ignored.
-                var matches = System.Text.RegularExpressions.Regex.Matches(lines, @"""path""\s*""([^""]+)""");
+                var matches = System.Text.RegularExpressions.Regex.Matches(vdfText, @"""path""\s*""([^""]+)""");
                 foreach (System.Text.RegularExpressions.Match m in matches)
                 {
                     // The vdf stores paths with escaped backslashes, so each doubled one is

@@ -53,7 +53,7 @@ internal sealed class LoginForm : Form
     private Label _languageHint = null!;
 
     public PersistedConfig UpdatedConfig { get; private set; }
-    private readonly System.Collections.Generic.List<PictureBox> _languageFlags = [];
+    private readonly List<PictureBox> _languageFlags = [];
 
     public LoginForm(PersistedConfig initial)
     {

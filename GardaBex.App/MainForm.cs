@@ -41,7 +41,7 @@ internal sealed class MainForm : Form
     private readonly string _pilotTeamLogoUrl;
     private readonly Label _lastLap;
     private readonly Dictionary<OverlayKind, Guna2Button> _overlayToggles = new();
-    private Guna.UI2.WinForms.Guna2Button? _eventButton;
+    private Guna2Button? _eventButton;
     private bool _liveSectionUnlocked;
     private readonly HashSet<string> _lapRefusalBalloonsShown = new(StringComparer.Ordinal);
     private readonly List<Control> _liveSectionControls = new();
@@ -963,7 +963,7 @@ internal sealed class MainForm : Form
         var chkEdit = Tr(new CheckBox
         {
             Font = new Font("Segoe UI", 10.0f, FontStyle.Bold),
-            ForeColor = System.Drawing.Color.FromArgb(255, 200, 100),
+            ForeColor = Color.FromArgb(255, 200, 100),
             BackColor = DorrovikTheme.Background,
             AutoSize = true,
             Location = new Point(22, 200),
@@ -1013,7 +1013,7 @@ internal sealed class MainForm : Form
             Cursor = Cursors.Hand,
             Visible = false,
         }, "streamer_collapsed_hint");
-        _streamerCollapsedHint!.Click += (_, _) => ToggleStreamerSection();
+        _streamerCollapsedHint.Click += (_, _) => ToggleStreamerSection();
         Controls.Add(_streamerCollapsedHint);
 
         AddOpacitySlider(OverlayKind.Pilot, 20, 312);
@@ -1088,10 +1088,10 @@ internal sealed class MainForm : Form
         if (unlocked)
         {
             _eventButton.FillColor = DorrovikTheme.Success;
-            _eventButton.ForeColor = System.Drawing.Color.White;
+            _eventButton.ForeColor = Color.White;
             _eventButton.BorderColor = DorrovikTheme.Success;
-            _eventButton.HoverState.FillColor = System.Drawing.Color.FromArgb(22, 163, 74);
-            _eventButton.HoverState.ForeColor = System.Drawing.Color.White;
+            _eventButton.HoverState.FillColor = Color.FromArgb(22, 163, 74);
+            _eventButton.HoverState.ForeColor = Color.White;
             _eventButton.HoverState.BorderColor = DorrovikTheme.Success;
         }
         else
@@ -1099,7 +1099,7 @@ internal sealed class MainForm : Form
             _eventButton.FillColor = DorrovikTheme.Surface;
             _eventButton.ForeColor = DorrovikTheme.TextMuted;
             _eventButton.BorderColor = DorrovikTheme.SurfaceBorder;
-            _eventButton.HoverState.FillColor = System.Drawing.Color.FromArgb(48, 48, 54);
+            _eventButton.HoverState.FillColor = Color.FromArgb(48, 48, 54);
             _eventButton.HoverState.ForeColor = DorrovikTheme.TextPrimary;
             _eventButton.HoverState.BorderColor = DorrovikTheme.TextMuted;
         }
@@ -1139,7 +1139,6 @@ internal sealed class MainForm : Form
         }
 
         if (_eventButton is null) return;
-        _ = _eventButton.Text;
         // The button stays disabled for the whole request so a second click cannot start a
         // parallel check. The finally block re-enables it on every path.
         _eventButton.Enabled = false;
@@ -1786,7 +1785,7 @@ internal sealed class MainForm : Form
             Cursor = Cursors.Hand,
             TextAlign = HorizontalAlignment.Left,
         };
-        btn.HoverState.FillColor = System.Drawing.Color.FromArgb(48, 48, 54);
+        btn.HoverState.FillColor = Color.FromArgb(48, 48, 54);
         btn.HoverState.ForeColor = DorrovikTheme.TextPrimary;
         btn.HoverState.BorderColor = DorrovikTheme.TextMuted;
         btn.Click += (_, _) =>
@@ -1831,7 +1830,7 @@ internal sealed class MainForm : Form
             };
             btn.Text = (open ? "●  " : "◯  ") + Lang.Get(key);
             btn.FillColor = open ? DorrovikTheme.Accent : DorrovikTheme.Surface;
-            btn.ForeColor = open ? System.Drawing.Color.White : DorrovikTheme.TextPrimary;
+            btn.ForeColor = open ? Color.White : DorrovikTheme.TextPrimary;
             btn.BorderColor = open ? DorrovikTheme.Accent : DorrovikTheme.SurfaceBorder;
         }
     }
@@ -2375,15 +2374,15 @@ internal sealed class MainForm : Form
             Location = new Point(x, y),
             Size = new Size(width, 38),
             Font = new Font("Segoe UI", 9.0f, FontStyle.Bold),
-            ForeColor = System.Drawing.Color.White,
+            ForeColor = Color.White,
             FillColor = DorrovikTheme.Accent,
             BorderRadius = 8,
             Animated = true,
             Cursor = Cursors.Hand,
         };
-        btn.HoverState.FillColor = System.Drawing.Color.FromArgb(220, 25, 58);
-        btn.HoverState.ForeColor = System.Drawing.Color.White;
-        btn.PressedColor = System.Drawing.Color.FromArgb(190, 20, 50);
+        btn.HoverState.FillColor = Color.FromArgb(220, 25, 58);
+        btn.HoverState.ForeColor = Color.White;
+        btn.PressedColor = Color.FromArgb(190, 20, 50);
         btn.Click += click;
         return btn;
     }
@@ -2404,7 +2403,7 @@ internal sealed class MainForm : Form
             Animated = true,
             Cursor = Cursors.Hand,
         };
-        btn.HoverState.FillColor = System.Drawing.Color.FromArgb(48, 48, 54);
+        btn.HoverState.FillColor = Color.FromArgb(48, 48, 54);
         btn.HoverState.ForeColor = DorrovikTheme.TextPrimary;
         btn.HoverState.BorderColor = DorrovikTheme.TextMuted;
         btn.Click += click;
@@ -2429,7 +2428,7 @@ internal sealed class MainForm : Form
                 _vcRuntimeMissing = !File.Exists(Path.Combine(Environment.SystemDirectory, "msvcr120.dll"));
             }
             catch (IOException) { /* on garde la dernière lecture */ }
-            catch (System.UnauthorizedAccessException) { /* on garde la dernière lecture */ }
+            catch (UnauthorizedAccessException) { /* on garde la dernière lecture */ }
         }
         // Runtime OpenXR : re-vérifié toutes les 10 s tant que l'hôte VR tourne.
         if (_vrHost is not null && DateTimeOffset.UtcNow >= _nextVrRuntimeCheck)
@@ -2656,7 +2655,7 @@ internal sealed class MainForm : Form
         return raw; // fallback pour les sessions custom (raw LMU)
     }
 
-    private void SetStatus(string text, System.Drawing.Color color)
+    private void SetStatus(string text, Color color)
     {
         // Warnings are appended in a fixed order: relay error, outdated connector, lax cuts,
         // missing C++ runtime, display mode, then VR. The Error colour always wins, and later
@@ -2826,7 +2825,7 @@ internal sealed class MainForm : Form
         // ButtonIndex is zero-based and is shown one-based: index 0 appears as "Bouton #1".
         _wheelBindBtn.Text = $"✓ TALK · Bouton #{_talkBinding.ButtonIndex + 1}";
         _wheelBindBtn.FillColor = DorrovikTheme.Success;
-        _wheelBindBtn.ForeColor = System.Drawing.Color.White;
+        _wheelBindBtn.ForeColor = Color.White;
     }
 
     private void FlashWheelBindButton(bool active)
@@ -3049,12 +3048,12 @@ internal sealed class MainForm : Form
         {
             Text = Lang.Get("diag_send"),
             Size = new Size(120, 36), Location = new Point(376, 230),
-            FillColor = DorrovikTheme.Accent, ForeColor = System.Drawing.Color.White,
+            FillColor = DorrovikTheme.Accent, ForeColor = Color.White,
             BorderRadius = 8, Font = new Font("Segoe UI", 9.0f, FontStyle.Bold),
             Cursor = Cursors.Hand,
         };
-        ok.HoverState.FillColor = System.Drawing.Color.FromArgb(220, 25, 58);
-        ok.HoverState.ForeColor = System.Drawing.Color.White;
+        ok.HoverState.FillColor = Color.FromArgb(220, 25, 58);
+        ok.HoverState.ForeColor = Color.White;
         ok.Click += (_, _) => { dlg.DialogResult = DialogResult.OK; dlg.Close(); };
         var cancel = new Guna2Button
         {
@@ -3065,7 +3064,7 @@ internal sealed class MainForm : Form
             BorderRadius = 8, Font = new Font("Segoe UI", 9.0f),
             Cursor = Cursors.Hand,
         };
-        cancel.HoverState.FillColor = System.Drawing.Color.FromArgb(48, 48, 54);
+        cancel.HoverState.FillColor = Color.FromArgb(48, 48, 54);
         cancel.HoverState.ForeColor = DorrovikTheme.TextPrimary;
         cancel.Click += (_, _) => { dlg.DialogResult = DialogResult.Cancel; dlg.Close(); };
         dlg.Controls.AddRange(new Control[] { prompt, box, ok, cancel });
@@ -3121,7 +3120,7 @@ internal sealed class MainForm : Form
             IsOnline = !string.IsNullOrEmpty(live.ServerName),
             SessionType = live.SessionType,
             ServerName = live.ServerName,
-            RacePosition = (int)live.PlayerPlace,
+            RacePosition = live.PlayerPlace,
             InPit = live.PlayerInPits,
             FuelLiters = live.PlayerFuelLiters,
             FuelCapacity = live.PlayerFuelCapacity,
@@ -3182,10 +3181,10 @@ internal sealed class MainForm : Form
     internal static string GetVersion()
     {
         // Priorité à la version informationnelle, sinon la version d'assemblée (x.y.z).
-        var asm = System.Reflection.Assembly.GetExecutingAssembly();
+        var asm = Assembly.GetExecutingAssembly();
         // The informational version comes first, then the assembly version to three parts, then
         // the literal.
-        return asm.GetCustomAttribute<System.Reflection.AssemblyInformationalVersionAttribute>()?.InformationalVersion
+        return asm.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion
             ?? asm.GetName().Version?.ToString(3)
             ?? "3.0.0";
     }

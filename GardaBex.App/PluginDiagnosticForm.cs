@@ -182,12 +182,12 @@ internal sealed class PluginDiagnosticForm : Form
         y += 50;
 
         AddCheckRow(y, _current.DllExists,
-            "rFactor2SharedMemoryMapPlugin64.dll",
+            PluginDllName,
             _current.DllExists ? "Présent dans LMU\\Plugins\\" : "Manquant dans LMU\\Plugins\\");
         y += 50;
 
         AddCheckRow(y, _current.JsonExists,
-            "CustomPluginVariables.json",
+            CustomPluginVarsFile,
             _current.JsonExists ? "Fichier de configuration présent" : "Fichier manquant");
         y += 50;
 

@@ -109,7 +109,7 @@ internal sealed class PositionRelayService : IDisposable
                 // local for this tick.
                 if (_isRelay && _raceId is int raceId)
                 {
-                    var vehiclesByCarId = _reader.ReadAllVehiclePositions();
+                    var vehicles = _reader.ReadAllVehiclePositions();
                     var nowMs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
                     // Session elapsed time tags this tick. 0 / negative = no running
@@ -138,10 +138,10 @@ internal sealed class PositionRelayService : IDisposable
 
                     // With no vehicles, nothing is posted and the outcome handler is not run, so
                     // the failure count and error state stay unchanged.
-                    if (vehiclesByCarId.Count > 0)
+                    if (vehicles.Count > 0)
                     {
-                        var entries = new List<RacePositionEntry>(vehiclesByCarId.Count);
-                        foreach (var v in vehiclesByCarId)
+                        var entries = new List<RacePositionEntry>(vehicles.Count);
+                        foreach (var v in vehicles)
                         {
                             // A per-vehicle catch means one bad record drops only that vehicle,
                             // not the whole tick.
@@ -169,11 +169,11 @@ internal sealed class PositionRelayService : IDisposable
                                     X = v.X,
                                     Z = v.Z,
                                     SpeedKmh = speedKmh,
-                                    PitLimiter = v.SpeedLimiterOn == true ? 1 : 0,
+                                    PitLimiter = v.SpeedLimiterOn ? 1 : 0,
                                     Place = v.Place,
                                     Laps = v.TotalLaps,
-                                    InPits = v.InPits == true ? 1 : 0,
-                                    IsPlayer = v.IsPlayer == true ? 1 : 0,
+                                    InPits = v.InPits ? 1 : 0,
+                                    IsPlayer = v.IsPlayer ? 1 : 0,
                                 });
                             }
                             catch (Exception vEx)
@@ -199,7 +199,7 @@ internal sealed class PositionRelayService : IDisposable
                         }
                         else
                         {
-                            _logger.LogWarning("All {Count} vehicles skipped as toxic — tick not posted.", vehiclesByCarId.Count);
+                            _logger.LogWarning("All {Count} vehicles skipped as toxic — tick not posted.", vehicles.Count);
                         }
                     }
                 }

@@ -71,8 +71,8 @@ internal static class SoundService
                 samples.Add((short)(v * short.MaxValue));
             }
         }
-        using var ms2 = new MemoryStream();
-        using var w = new BinaryWriter(ms2);
+        using var wavStream = new MemoryStream();
+        using var w = new BinaryWriter(wavStream);
         var dataBytes = samples.Count * 2;
         w.Write("RIFF"u8.ToArray());
         w.Write(36 + dataBytes);
@@ -88,7 +88,7 @@ internal static class SoundService
         w.Write(dataBytes);
         foreach (var s in samples) w.Write(s);
         w.Flush();
-        return ms2.ToArray();
+        return wavStream.ToArray();
     }
 
     private static int ReadPersistedVolume()

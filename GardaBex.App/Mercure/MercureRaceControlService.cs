@@ -109,7 +109,7 @@ internal sealed class MercureRaceControlService : IDisposable
                 using var jwtRenewTimer = new Timer(_ =>
                 {
                     try { sessionCts.Cancel(); } catch (ObjectDisposedException) { }
-                }, null, JwtRenewInterval, System.Threading.Timeout.InfiniteTimeSpan);
+                }, null, JwtRenewInterval, Timeout.InfiniteTimeSpan);
 
                 await StreamSessionAsync(sseClient, sub.Topics, sub.Jwt, sessionCts.Token).ConfigureAwait(false);
                 // If StreamSessionAsync returns, fall through to backoff.
@@ -140,7 +140,7 @@ internal sealed class MercureRaceControlService : IDisposable
     /// </summary>
     private async Task StreamSessionAsync(
         MercureSseClient sse,
-        System.Collections.Generic.IReadOnlyList<string> topics,
+        IReadOnlyList<string> topics,
         string jwt,
         CancellationToken sessionCt)
     {

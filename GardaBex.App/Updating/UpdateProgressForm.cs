@@ -6,7 +6,7 @@ using System.Windows.Forms;
 namespace GardaBex.App.Updating;
 
 /// <summary>
-/// Bare-bones modal progress dialog shown while <see cref="UpdateService"/> downloads the
+/// Bare-bones progress dialog shown while <see cref="UpdateFlow"/> downloads the
 /// installer. Closing is disabled — the user can't dismiss it mid-download.
 /// </summary>
 internal sealed class UpdateProgressForm : Form

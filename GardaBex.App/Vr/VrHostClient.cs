@@ -44,7 +44,7 @@ internal sealed class VrHostClient : IVrMirrorRegistry, IDisposable
         new(StringComparer.Ordinal);
     private readonly object _writeGate = new();
     private readonly CancellationTokenSource _stop = new();
-    private System.Threading.Timer? _captureTimer;
+    private Timer? _captureTimer;
     private NamedPipeServerStream? _pipe;
     private int _captureBusy;
     private volatile bool _connected;
@@ -75,7 +75,7 @@ internal sealed class VrHostClient : IVrMirrorRegistry, IDisposable
         }
         _ = Task.Run(SuperviseAsync);
         // The first tick comes after 500 ms, then one every 100 ms.
-        _captureTimer = new System.Threading.Timer(
+        _captureTimer = new Timer(
             _ => _ = CaptureTickAsync(), null, IdleCaptureInterval, CaptureTick);
     }
 
@@ -182,7 +182,7 @@ internal sealed class VrHostClient : IVrMirrorRegistry, IDisposable
             child = Process.Start(new ProcessStartInfo
             {
                 FileName = exePath,
-                ArgumentList = { "--vr-host", "--pipe", pipeName, "--parent",
+                ArgumentList = { VrHostProtocol.HostArg, "--pipe", pipeName, "--parent",
                     Environment.ProcessId.ToString(CultureInfo.InvariantCulture) },
                 UseShellExecute = false,
                 CreateNoWindow = true,
@@ -256,8 +256,7 @@ internal sealed class VrHostClient : IVrMirrorRegistry, IDisposable
             {
                 return false;
             }
-            var code = child.ExitCode;
-            Log.Warning("VR : hôte terminé (code {Code}).", code);
+            Log.Warning("VR : hôte terminé (code {Code}).", child.ExitCode);
             // Any host exit while no stop was requested returns false, so even a normal exit
             // counts toward the crash limit.
             return _stop.IsCancellationRequested; // arrêt demandé ⇒ pas un plantage

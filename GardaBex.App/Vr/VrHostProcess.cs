@@ -12,7 +12,6 @@ using Device = SharpDX.Direct3D11.Device;
 using Bitmap = System.Drawing.Bitmap;
 using Imaging = System.Drawing.Imaging;
 using Rectangle = System.Drawing.Rectangle;
-using GardaBex.App;
 
 namespace GardaBex.App.Vr;
 
@@ -455,7 +454,7 @@ internal static class VrHostProcess
                 MipLevels = 1,
                 ArraySize = 1,
                 Format = Format.B8G8R8A8_UNorm,
-                SampleDescription = new SharpDX.DXGI.SampleDescription(1, 0),
+                SampleDescription = new SampleDescription(1, 0),
                 Usage = ResourceUsage.Default,
                 BindFlags = BindFlags.ShaderResource,
                 CpuAccessFlags = CpuAccessFlags.None,
@@ -464,19 +463,19 @@ internal static class VrHostProcess
             m.Width = w;
             m.Height = h;
         }
-        var lock1 = bmp.LockBits(new Rectangle(0, 0, w, h),
+        var bitmapData = bmp.LockBits(new Rectangle(0, 0, w, h),
             Imaging.ImageLockMode.ReadOnly,
             Imaging.PixelFormat.Format32bppPArgb);
         try
         {
             device.ImmediateContext.UpdateSubresource(
-                new SharpDX.DataBox(lock1.Scan0, lock1.Stride, 0),
+                new SharpDX.DataBox(bitmapData.Scan0, bitmapData.Stride, 0),
                 m.Texture,
                 0);
         }
         finally
         {
-            bmp.UnlockBits(lock1);
+            bmp.UnlockBits(bitmapData);
         }
         // Submits the copy before the texture is handed to the compositor, which reads it from its
         // own process.
