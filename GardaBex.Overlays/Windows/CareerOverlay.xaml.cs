@@ -1,35 +1,44 @@
-using System;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Controls;
 
 namespace GardaBex.Overlays.Windows;
 
-/// <summary>
-/// "Meine Bestzeiten" overlay — your own best laps on the active track,
-/// one row per car.
-/// </summary>
 public partial class CareerOverlay : Window
 {
+    /// <summary>
+    /// Raised on every move, including the initial placement, with coordinates truncated to whole
+    /// pixels.
+    /// </summary>
     public event EventHandler<(int X, int Y)>? PositionChanged;
 
+    /// <summary>
+    /// Position, scale and background come from the placement; the window then sizes itself to its
+    /// content.
+    /// </summary>
     public CareerOverlay(OverlayPlacement placement)
     {
         ArgumentNullException.ThrowIfNull(placement);
         InitializeComponent();
+
         Left = placement.X;
         Top = placement.Y;
-        // The saved scale multiplies with the window-level proportional scale that Attach adds on
-        // the Border.
+
+        // Scaling via LayoutTransform makes the window's auto-size follow the scaled grid, so a
+        // scale of 1.5 on a 240-wide grid yields a window about 360 wide plus padding.
         RootGrid.LayoutTransform = new ScaleTransform(placement.Scale, placement.Scale);
-        OverlayProportionalScale.Attach(this);
+
         if (BackgroundBrush is not null)
         {
-            // The fallback color matches the XAML default, so a bad stored hex looks unchanged.
-            BackgroundBrush.Color = TryParseHex(placement.BackgroundColor, Color.FromRgb(0x1A, 0x1A, 0x1E));
+            // A missing or unparsable colour falls back to the same dark grey the XAML declares.
+            BackgroundBrush.Color  = TryParseHex(placement.BackgroundColor, OverlayTheme.DorrovikDark);
+            // Values outside 0 to 1 are clamped, so 1.4 becomes fully opaque and -0.2 fully
+            // transparent.
             BackgroundBrush.Opacity = Math.Clamp(placement.Opacity, 0.0, 1.0);
         }
+
+        OverlayProportionalScale.Attach(this);
     }
 
     public void UpdateScale(double scale) =>
@@ -38,96 +47,106 @@ public partial class CareerOverlay : Window
     public void UpdateBackgroundOpacity(double opacity)
     {
         if (BackgroundBrush is not null)
-        {
             BackgroundBrush.Opacity = Math.Clamp(opacity, 0.0, 1.0);
-        }
     }
-
-    /// <summary>Sets the header track name.</summary>
-    public void SetTrack(string trackName) => TrackText.Text = trackName;
 
     /// <summary>
-    /// Renders the entries into the panel, one row per entry.
+    /// Blank or null names show the placeholder instead of an empty header.
     /// </summary>
-    public void UpdateEntries(System.Collections.Generic.IReadOnlyList<CareerEntry> entries)
+    public void SetPilotName(string name) =>
+        PilotText.Text = string.IsNullOrWhiteSpace(name) ? "PILOTE" : name.ToUpperInvariant();
+
+    public void SetTrack(string trackName, string category)
+    {
+        TrackText.Text = trackName ?? "—";
+        CategoryText.Text = string.IsNullOrWhiteSpace(category) ? "—" : category.ToUpperInvariant();
+        // The category colour is taken from the raw category, even when the text shows the
+        // placeholder.
+        CategoryText.Foreground = new SolidColorBrush(
+            OverlayTheme.GetCategoryColor(category));
+    }
+
+    /// <summary>
+    /// Replaces all rows on every call; an empty list leaves the panel empty.
+    /// </summary>
+    public void UpdateEntries(IReadOnlyList<CareerEntry> entries)
     {
         ArgumentNullException.ThrowIfNull(entries);
-        // The panel is rebuilt in full with no row cap, so a long list grows the window until
-        // Attach pins its size.
+
         EntriesPanel.Children.Clear();
-        foreach (var entry in entries)
-        {
-            var row = new Grid { Margin = new Thickness(0, 2, 0, 2) };
-            // A star column for the car name with an auto column for the time means long car names
-            // get ellipsized before the time is cut.
-            row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-            row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
-            var lapText = new TextBlock
-            {
-                Text = entry.LapTime,
-                Foreground = new SolidColorBrush(OverlayTheme.DorrovikGreen),
-                FontFamily = new FontFamily("Consolas"),
-                FontWeight = FontWeights.Bold,
-                FontSize = 14,
-                TextAlignment = TextAlignment.Right,
-                TextTrimming = TextTrimming.CharacterEllipsis,
-            };
-            Grid.SetColumn(lapText, 1);
-
-            var carText = new TextBlock
-            {
-                Text = entry.CarName,
-                Foreground = new SolidColorBrush(OverlayTheme.DorrovikWhite),
-                FontFamily = new FontFamily("Segoe UI"),
-                FontWeight = FontWeights.Medium,
-                FontSize = 12,
-                TextTrimming = TextTrimming.CharacterEllipsis,
-            };
-            Grid.SetColumn(carText, 0);
-
-            row.Children.Add(carText);
-            row.Children.Add(lapText);
-            EntriesPanel.Children.Add(row);
-        }
+        foreach (var e in entries)
+            EntriesPanel.Children.Add(BuildRow(e));
     }
 
-    // Drag-to-move; the new position is reported through PositionChanged.
+    /// <summary>
+    /// Three columns: a fixed 14-pixel marker, the car name taking remaining width and trimmed, and
+    /// the lap time sized to fit.
+    /// </summary>
+    private static Grid BuildRow(CareerEntry entry)
+    {
+        var row = new Grid { Margin = new Thickness(0, 3, 0, 3) };
+
+        row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(14) });
+        row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+
+        // Official dot
+        var dotColor = entry.IsOfficial ? OverlayTheme.DorrovikYellow : OverlayTheme.DorrovikGreen;
+        var dot = new Border
+        {
+            Width = 10, Height = 10,
+            CornerRadius = new CornerRadius(2),
+            Background = new SolidColorBrush(dotColor),
+            VerticalAlignment = VerticalAlignment.Center
+        };
+        Grid.SetColumn(dot, 0);
+        row.Children.Add(dot);
+
+        var carText = new TextBlock
+        {
+            Text = entry.CarName ?? string.Empty,
+            Foreground = new SolidColorBrush(OverlayTheme.DorrovikWhite),
+            FontFamily = new FontFamily("Segoe UI"),
+            FontSize = 12,
+            TextTrimming = TextTrimming.CharacterEllipsis,
+            VerticalAlignment = VerticalAlignment.Center,
+            Margin = new Thickness(6, 0, 0, 0)
+        };
+        Grid.SetColumn(carText, 1);
+        row.Children.Add(carText);
+
+        var lapText = new TextBlock
+        {
+            Text = entry.LapTime ?? "—",
+            Foreground = new SolidColorBrush(OverlayTheme.DorrovikWhite),
+            FontFamily = new FontFamily("Consolas"),
+            FontSize = 13,
+            FontWeight = FontWeights.Bold,
+            VerticalAlignment = VerticalAlignment.Center
+        };
+        Grid.SetColumn(lapText, 2);
+        row.Children.Add(lapText);
+
+        return row;
+    }
+
     private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
-        try
-        {
-            if (e.ButtonState == MouseButtonState.Pressed)
-            {
-                // DragMove throws unless the left button is down; the state check covers most
-                // cases and the catch covers the rest.
-                DragMove();
-            }
-        }
-        catch
-        {
-            // Mouse-down+DragMove racing with window destruction — ignored.
-        }
+        // DragMove throws if the button is no longer down when it runs, so failures are ignored.
+        try { if (e.ButtonState == MouseButtonState.Pressed) DragMove(); } catch { /* swallow */ }
     }
 
-    private void Window_LocationChanged(object? sender, EventArgs e)
-        => PositionChanged?.Invoke(this, ((int)Left, (int)Top));
+    private void Window_LocationChanged(object? sender, EventArgs e) =>
+        PositionChanged?.Invoke(this, ((int)Left, (int)Top));
 
-    // Defensive `ColorConverter` wrapper — a stray hex string should land
-    // us on the fallback, not crash the overlay constructor.
+    /// <summary>
+    /// Accepts any string WPF's ColorConverter understands; anything else gives the fallback.
+    /// </summary>
     private static Color TryParseHex(string? hex, Color fallback)
     {
-        if (string.IsNullOrWhiteSpace(hex))
-        {
-            return fallback;
-        }
-        try
-        {
-            return (Color)ColorConverter.ConvertFromString(hex);
-        }
-        catch
-        {
-            return fallback;
-        }
+        if (string.IsNullOrWhiteSpace(hex)) return fallback;
+        try { return (Color)ColorConverter.ConvertFromString(hex); }
+        catch { return fallback; }
     }
 }
