@@ -53,7 +53,7 @@ internal sealed class PositionRelayService : IDisposable
     private double _lastElapsedSec;
     private bool _errorStateReported;
 
-    /// <summary>Raised when an open-wide check-in brace is authoritatively on/off.</summary>
+    /// <summary>Raised when the race check-in (the server's relay context) is authoritatively on/off.</summary>
     public event EventHandler<bool>? CheckinChanged;
 
     /// <summary>Raised when uploads stop / recover: true = sustained failure.</summary>
